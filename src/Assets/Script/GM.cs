@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class GM : MonoBehaviour
+{
+    public static GM Instance { get; private set; }
+
+    void Awake()
+    {
+        Instance = this;
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class ShipChunkValidator : MonoBehaviour {
+	public static List<Cube> GetSeperateCubes(Ship ship)
+	{
+		var baseCubes=new List<Cube>();
+		if(!ship.core)
+			return baseCubes;
+		var flags=new bool[16,16];
+		Check(ship.core.posX+8,ship.core.posZ+8,ref flags,ship.chunk);
+		foreach(var i in ship.chunk.cubeList)
+		{
+			if(!flags[i.x+8,i.z+8])
+			{
+				baseCubes.Add(i);
+			}
+		}
+		return baseCubes;
+	}
+	static void Check(int x,int z,ref bool[,] flags,Chunk chunk)
+	{
+		if(x<0||x>=16||z<0||z>=16)
+			return;
+		if(flags[x,z]||chunk.GetAtIndex(x,z)==null)
+			return;
+		flags[x,z]=true;
+		Check(x-1,z-1,ref flags,chunk);
+		Check(x-1,z,ref flags,chunk);
+		Check(x-1,z+1,ref flags,chunk);
+		Check(x,z+1,ref flags,chunk);
+		Check(x+1,z+1,ref flags,chunk);
+		Check(x+1,z,ref flags,chunk);
+		Check(x+1,z-1,ref flags,chunk);
+		Check(x,z-1,ref flags,chunk);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Island_c : IslandBase
+{
+	public Island_c()
+    {
+        
+    }
+}

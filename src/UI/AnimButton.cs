@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class AnimButton : MonoBehaviour
+{
+    float pressScaleRate = 1.02f;
+    dfControl control;
+    dfTweenVector2 pressAnim;
+    Vector2 startV;
+    Vector2 endV;
+
+    // Use this for initialization
+    void Start()
+    {
+        control = GetComponent<dfControl>();
+        control.Pivot = dfPivotPoint.MiddleCenter;
+        startV = control.Size;
+        endV = control.Size * pressScaleRate;
+        control.MouseDown += (dfControl, e) =>
+        {
+            AudioManager.Instance.PlayOneShot(AudioManager.Instance.buttonClick);
+        };
+
+        control.MouseUp += (dfControl, e) =>
+        {
+        };
+
+        control.MouseEnter += (dfControl, e) =>
+        {
+            control.Size = endV;
+        };
+
+        control.MouseLeave += (dfControl, e) =>
+        {
+            control.Size = startV;
+        };
+    }
+}
