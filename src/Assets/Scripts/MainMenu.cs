@@ -1,4 +1,3 @@
-using Matrix;
 using UnityEngine;
 
 public class MainMenu : TweenPanel, EscapeHandler {

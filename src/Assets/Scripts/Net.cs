@@ -2,7 +2,6 @@ using UnityEngine;
 using Lidgren.Network;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
-using UnityEngine.Profiling;
 
 public class Net : MonoBehaviour {
 

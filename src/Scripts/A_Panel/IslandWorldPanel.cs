@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ProtoBuf;
 using Lidgren.Network;
 
 public class IslandWorldPanel : Panel,EscapeHandler
@@ -85,7 +84,7 @@ public class IslandWorldPanel : Panel,EscapeHandler
         };
         this.pvpButton.Click += (x, y) =>
         {
-            TalkPanel.Instance.ShowBox();
+            TalkPanel.Instance.ShowBox(true);
         };
         var tooltip = batteryLabel.Parent;
         tooltip.Tooltip += " +" + 10 + "/Day";
@@ -310,7 +309,7 @@ public class IslandWorldPanel : Panel,EscapeHandler
     void Update()
     { 
         IslandIcon icon = null;
-        RaycastHit hit;
+        RaycastHit hit = new RaycastHit();
 
         var layer = focusArmy == null ? this.layerMask : 1<<SPhyxManager.Instance.terrainLayer;
         if (MouseOver && RaycastManager.Instance.GetFront(layer, out hit))

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using PZ;
 
 public class BaseDesign : Panel,EscapeHandler{
 	public enum State

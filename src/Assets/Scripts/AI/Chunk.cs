@@ -28,6 +28,7 @@ public class Chunk : MonoBehaviour {
 	
 	public const int FixedMin = -8;
 	public const int FixedMax = 7;
+	public const int size = 16, chunkLength = 16;
 	
 	[Datasource]
 	public int heightLimit;

@@ -94,6 +94,7 @@ public class Device : BasicComponent {
 	protected HitEffect hitEffect;
 	public float superTimer;
 	static public int DefaultWeight = 50;
+	public const byte none = 255, noneDevice = 255;
 	
 	Transform superEffect;
 	

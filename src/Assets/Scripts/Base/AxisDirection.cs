@@ -1,0 +1,8 @@
+public enum AxisDirection {
+	up,
+	down,
+	left,
+	right,
+	front,
+	back
+}

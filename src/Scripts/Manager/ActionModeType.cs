@@ -1,0 +1,5 @@
+public enum ActionModeType {
+	home,
+	combat,
+	shipEdit
+}
