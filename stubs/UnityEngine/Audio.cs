@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop, playOnAwake = true;
         bool playing;
         double playStamp;
 
@@ -50,6 +50,5 @@ namespace UnityEngine
     public class AudioListener : Behaviour
     {
         public static float volume = 1;
-        public static bool pause;
     }
 }

@@ -29,8 +29,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera[] allCameras => cameras.ToArray();
-
         internal override void OnEngineEnable() { if (!cameras.Contains(this)) cameras.Add(this); }
         internal override void OnEngineDisable() => cameras.Remove(this);
 
@@ -51,8 +49,6 @@ namespace UnityEngine
             get => aspectSet > 0 ? aspectSet : pixelHeight > 0 ? pixelRect.width / pixelRect.height : 1;
             set => aspectSet = value;
         }
-
-        public void ResetAspect() => aspectSet = 0;
 
         // Half the view's height and width at distance z.
         Vector2 HalfView(float z)

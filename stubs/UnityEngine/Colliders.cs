@@ -84,7 +84,7 @@ namespace UnityEngine
         internal override void OnEngineDisable() => Physics.Unregister(this);
     }
 
-    // Shape changes reach Physics at once (Changed); moves of the transform at the next fixed step or frame.
+    // Shape changes reach Physics' snapshot at once (Changed); transform moves at the next fixed step or frame.
     public class BoxCollider : Collider
     {
         Vector3 centerField, sizeField = Vector3.one;
@@ -133,7 +133,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         internal override Shape WorldShape()
         {

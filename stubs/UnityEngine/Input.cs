@@ -35,7 +35,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; private set; }
         public static string inputString { get; private set; } = "";
         public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => "";
 
         // ---- what the host sets ----
 
@@ -123,7 +122,6 @@ namespace UnityEngine
 
         public static bool GetButton(string name) => Array.Exists(Button(name), GetKey);
         public static bool GetButtonDown(string name) => Array.Exists(Button(name), GetKeyDown);
-        public static bool GetButtonUp(string name) => Array.Exists(Button(name), GetKeyUp);
 
         // Set axes win; otherwise the keys (Horizontal, Vertical) or the mouse movement (0.1 per pixel) drive them.
         public static float GetAxisRaw(string name)

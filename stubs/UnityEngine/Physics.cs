@@ -39,7 +39,6 @@ namespace UnityEngine
         public Vector3 velocity, angularVelocity;
         Vector3 force, accel, impulse, velChange, torque, angAccel, angImpulse, angVelChange;
         Vector3? movePos, setCenterOfMass, setInertia;
-        Quaternion? moveRot;
         int cachedVersion = -1;
         Vector3 cachedCenter, cachedInertia;
 
@@ -62,8 +61,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * f, mode);
-
         public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -76,8 +73,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddRelativeTorque(Vector3 t, ForceMode mode = ForceMode.Force) => AddTorque(transform.rotation * t, mode);
-
         public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode = ForceMode.Force)
         {
             AddForce(f, mode);
@@ -85,30 +80,30 @@ namespace UnityEngine
         }
 
         public void MovePosition(Vector3 pos) => movePos = pos;
-        public void MoveRotation(Quaternion rot) => moveRot = rot;
 
         public void SetDensity(float density)
         {
             float v = 0;
-            foreach (var s in OwnShapes()) v += s.volume;
+            foreach (var s in OwnShapes(true)) v += s.volume;
             if (v > 0) mass = density * v;
         }
 
-        IEnumerable<Shape> OwnShapes()
+        IEnumerable<Shape> OwnShapes(bool fresh)
         {
-            foreach (var c in Physics.CollidersOf(this)) yield return c.WorldShape();
+            foreach (var c in Physics.CollidersOf(this, fresh)) yield return c.WorldShape();
         }
 
-        // Centre of mass and inertia tensor from the colliders (volume-weighted boxes around their shapes), again when they change.
+        // Centre of mass and inertia tensor from the colliders (volume-weighted boxes around their shapes), measured
+        // again when the physics snapshot holds changed colliders.
         void Measure()
         {
-            if (cachedVersion == Physics.version) return;
-            cachedVersion = Physics.version;
+            if (cachedVersion == Physics.snapVersion) return;
+            cachedVersion = Physics.snapVersion;
             Quaternion inv = Quaternion.Inverse(transform.rotation);
             Vector3 pos = transform.position, sum = Vector3.zero, min = Vector3.zero, max = Vector3.zero;
             float vol = 0;
             bool any = false;
-            foreach (var s in OwnShapes())
+            foreach (var s in OwnShapes(false))
             {
                 Bounds b = s.bounds;
                 float v = Math.Max(s.volume, 1e-6f);
@@ -138,8 +133,7 @@ namespace UnityEngine
         internal void Step(float dt)
         {
             if (movePos.HasValue) transform.position = movePos.Value;
-            if (moveRot.HasValue) transform.rotation = moveRot.Value;
-            movePos = null; moveRot = null;
+            movePos = null;
             if (!isKinematic)
             {
                 float m = mass > 0 ? mass : 1;
@@ -221,7 +215,7 @@ namespace UnityEngine
         static readonly Dictionary<(int, int, int), List<int>> grid = new Dictionary<(int, int, int), List<int>>(), triggerGrid = new Dictionary<(int, int, int), List<int>>();
         static readonly List<int> big = new List<int>();
         internal static bool dirty = true;
-        internal static int version;
+        internal static int version, snapVersion = -1;
         static int snapFrame = -1, snapStep = -1;
 
         internal static void Changed() { dirty = true; version++; }
@@ -232,8 +226,10 @@ namespace UnityEngine
             dirty = false;
             snapFrame = Time.frameCount;
             snapStep = GameLoop.fixedSteps;
+            snapVersion = version;
             snap = new Entry[colliders.Count];
             mark = new int[snap.Length];
+            if (grid.Count > 8 * snap.Length + 1024) { grid.Clear(); triggerGrid.Clear(); }
             foreach (var l in grid.Values) l.Clear();
             foreach (var l in triggerGrid.Values) l.Clear();
             big.Clear();
@@ -253,7 +249,6 @@ namespace UnityEngine
                             if (c.isTrigger) Add(triggerGrid, (x, y, z), i);
                         }
             }
-            if (grid.Count > 8 * snap.Length + 1024) { grid.Clear(); triggerGrid.Clear(); dirty = true; Sync(); }
         }
 
         static void Add(Dictionary<(int, int, int), List<int>> g, (int, int, int) cell, int i)
@@ -296,9 +291,9 @@ namespace UnityEngine
         }
 
         // The colliders of a rigidbody (for its mass properties).
-        internal static IEnumerable<Collider> CollidersOf(Rigidbody rb)
+        internal static IEnumerable<Collider> CollidersOf(Rigidbody rb, bool fresh)
         {
-            Sync();
+            if (fresh) Sync();
             foreach (var e in snap) if (e.rb == rb) yield return e.c;
         }
 
@@ -363,12 +358,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask);
-
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
@@ -380,9 +369,6 @@ namespace UnityEngine
                 if (!found || h.distance < hitInfo.distance) { hitInfo = h; found = true; }
             return found;
         }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {

@@ -68,10 +68,6 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = Store(color);
 
-        public Color[] GetPixels() => Array.ConvertAll(pixels, p => (Color)p);
-        public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length; i++) pixels[i] = Store(colors[i]); }
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < pixels.Length; i++) pixels[i] = Store(colors[i]); }
 
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
@@ -191,35 +187,20 @@ namespace UnityEngine
         public void SetTexture(int id, Texture t) => textures[id] = t;
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int id) => textures.TryGetValue(id, out var t) ? t : null;
-
-        public bool HasProperty(string name)
-        {
-            int id = Shader.PropertyToID(name);
-            return colors.ContainsKey(id) || floats.ContainsKey(id) || textures.ContainsKey(id);
-        }
     }
 
     public class Mesh : Object
     {
         Vector3[] verts = new Vector3[0], norms = new Vector3[0];
         Vector2[] uvs = new Vector2[0];
-        Color[] cols = new Color[0];
         int[] tris = new int[0];
         Bounds box;
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])value.Clone(); }
-        public Color[] colors { get => (Color[])cols.Clone(); set => cols = (Color[])value.Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set { tris = (int[])value.Clone(); RecalculateBounds(); } }
-        public int vertexCount => verts.Length;
         public Bounds bounds { get => box; set => box = value; }
-
-        public void Clear()
-        {
-            verts = new Vector3[0]; norms = new Vector3[0]; uvs = new Vector2[0]; cols = new Color[0]; tris = new int[0];
-            box = default;
-        }
 
         public void RecalculateBounds()
         {
@@ -228,19 +209,7 @@ namespace UnityEngine
                 if (i == 0) box = new Bounds(verts[0], Vector3.zero); else box.Encapsulate(verts[i]);
         }
 
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                Vector3 f = Vector3.Cross(verts[tris[i + 1]] - verts[tris[i]], verts[tris[i + 2]] - verts[tris[i]]);
-                n[tris[i]] += f; n[tris[i + 1]] += f; n[tris[i + 2]] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
-        }
-
-        internal Mesh Copy() => new Mesh { name = name, verts = verts, norms = norms, uvs = uvs, cols = cols, tris = tris, box = box };
+        internal Mesh Copy() => new Mesh { name = name, verts = verts, norms = norms, uvs = uvs, tris = tris, box = box };
     }
 
     public class MeshFilter : Component
@@ -303,19 +272,6 @@ namespace UnityEngine
         }
 
         public bool isVisible => enabled && gameObject.activeInHierarchy;
-
-        public Bounds bounds
-        {
-            get
-            {
-                var mf = GetComponent<MeshFilter>();
-                if (mf == null || mf.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                Bounds b = mf.sharedMesh.bounds, world = new Bounds(transform.TransformPoint(b.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    world.Encapsulate(transform.TransformPoint(b.center + Vector3.Scale(b.extents, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1))));
-                return world;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -359,7 +315,6 @@ namespace UnityEngine
         public string name { get; internal set; }
         public AnimationClip clip { get; internal set; }
         public WrapMode wrapMode;
-        public float weight = 1;
         float baseTime, rate = 1;
         double stamp;
         bool playing;
@@ -425,8 +380,6 @@ namespace UnityEngine
         }
 
         public AnimationClip GetClip(string name) => this[name]?.clip;
-
-        public int GetClipCount() => states.Count;
 
         public bool Play()
         {
