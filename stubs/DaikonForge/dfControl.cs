@@ -69,18 +69,20 @@ public class dfControl : MonoBehaviour
 
     // ---- state ----
 
+    // Visibility is the control's own flag, as in Daikon Forge: a hidden control's scripts keep running.
+    [SerializeField] bool isVisible = true;
     public bool IsVisible
     {
-        get { return this != null && gameObject.activeInHierarchy; }
+        get { return this != null && isVisible && gameObject.activeInHierarchy && (Parent == null || Parent.IsVisible); }
         set
         {
-            if (gameObject.activeSelf == value) return;
-            gameObject.SetActive(value);
+            if (isVisible == value) return;
+            isVisible = value;
             RaiseVisible(IsVisible);
         }
     }
 
-    protected virtual void OnEnable() { RaiseVisible(true); }
+    protected virtual void OnEnable() { RaiseVisible(IsVisible); }
     protected virtual void OnDisable() { RaiseVisible(false); }
 
     void RaiseVisible(bool visible)

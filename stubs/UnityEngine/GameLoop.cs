@@ -128,6 +128,7 @@ namespace UnityEngine
             quitRequested = false;
             BeforeFrame = null;
             Time.Reset();
+            Input.ResetInputAxes();
         }
 
         internal static void QueueDestroy(Object obj, float delay) => pendingDestroys.Add((obj, Time.timeDouble + Math.Max(0f, delay)));

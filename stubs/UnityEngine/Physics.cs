@@ -90,7 +90,7 @@ namespace UnityEngine
 
         IEnumerable<Shape> OwnShapes(bool fresh)
         {
-            foreach (var c in Physics.CollidersOf(this, fresh)) yield return c.WorldShape();
+            foreach (var c in Physics.CollidersOf(this, fresh)) if (!c.isTrigger) yield return c.WorldShape();
         }
 
         // Centre of mass and inertia tensor from the colliders (volume-weighted boxes around their shapes), measured
@@ -204,6 +204,19 @@ namespace UnityEngine
             if (ignore) ignored.Add(Key(a, b)); else ignored.Remove(Key(a, b));
         }
 
+        // The project's layer collision matrix: pairs of layers that never meet.
+        static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
+        {
+            var key = a < b ? (a, b) : (b, a);
+            if (ignore) ignoredLayers.Add(key); else ignoredLayers.Remove(key);
+        }
+        static bool LayersMeet(Collider a, Collider b)
+        {
+            int x = a.gameObject.layer, y = b.gameObject.layer;
+            return !ignoredLayers.Contains(x < y ? (x, y) : (y, x));
+        }
+
         // ---- the world's colliders as seen at the start of the current phase (fixed step or frame), on a grid ----
 
         struct Entry { public Collider c; public Shape s; public Bounds b; public Rigidbody rb; }
@@ -315,7 +328,7 @@ namespace UnityEngine
                     Entry A = snap[i], B = snap[j];
                     if (i == j || A.rb == B.rb || !Overlap(A.s, B.s)) continue;
                     var key = Key(A.c, B.c);
-                    if (!ignored.Contains(key) && !now.ContainsKey(key)) now[key] = (A.c, B.c);
+                    if (!ignored.Contains(key) && LayersMeet(A.c, B.c) && !now.ContainsKey(key)) now[key] = (A.c, B.c);
                 }
             }
             var before = touching;

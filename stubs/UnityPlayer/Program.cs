@@ -121,8 +121,9 @@ static class Program
 
     static dfControl Control(string path)
     {
-        var go = GameObject.Find(path) ?? throw new CommandError("no visible object at " + path);
-        return go.GetComponent<dfControl>() ?? throw new CommandError(path + " is not a control");
+        var go = GameObject.Find(path);
+        var c = go ? go.GetComponent<dfControl>() : null;
+        return c && c.IsVisible ? c : throw new CommandError("no visible control at " + path);
     }
 
     // the pointer goes over the control: the mouse at its centre, the control under the mouse
