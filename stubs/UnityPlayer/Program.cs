@@ -8,9 +8,9 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
-    class CommandError : Exception { public CommandError(string message) : base(message) { } }
+    public class CommandError : Exception { public CommandError(string message) : base(message) { } }
 
     static int Main(string[] args)
     {
@@ -44,7 +44,7 @@ static class Program
         }
     }
 
-    static void Run(string line)
+    public static void Run(string line)
     {
         string[] w = line.Split(' ', 2);
         string cmd = w[0], rest = w.Length > 1 ? w[1].Trim() : "";

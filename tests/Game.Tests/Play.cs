@@ -6,7 +6,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test runs on a fresh engine, in its own data and Steam folders.
+// Each test runs on a fresh engine, in its own data and Steam folders, and plays through the host's commands.
 static class Play
 {
     public static string Dir;
@@ -20,5 +20,36 @@ static class Play
         Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(Dir, "steam"));
         Environment.SetEnvironmentVariable("STEAM_STANDIN_USER", user);
         SteamAPI.Init();
+    }
+
+    // From the start, as the host starts it: the opening, then any key into the world map.
+    public static void Start(string user = "tester")
+    {
+        Fresh(user);
+        GameLoop.Start(typeof(OpenningUI).Assembly);
+        GameLoop.Step();
+        Do("key Space", "wait 1");
+    }
+
+    // Host commands (see the README), each followed by a frame; a command that can't be done fails the test.
+    public static void Do(params string[] lines)
+    {
+        foreach (var line in lines)
+        {
+            Program.Run(line);
+            GameLoop.Step();
+        }
+    }
+
+    public static dfControl Control(string path)
+    {
+        var go = GameObject.Find(path);
+        return go ? go.GetComponent<dfControl>() : null;
+    }
+
+    public static bool Visible(string path)
+    {
+        var c = Control(path);
+        return c && c.IsVisible;
     }
 }
