@@ -91,6 +91,7 @@ public class dfControl : MonoBehaviour
         visibleRaised = visible;
         Signal("OnIsVisibleChanged", this, visible);
         if (IsVisibleChanged != null) IsVisibleChanged(this, visible);
+        foreach (var c in Controls) c.RaiseVisible(c.IsVisible); // as Daikon Forge, the children hear it too
     }
 
     public void Show() { IsVisible = true; }

@@ -323,7 +323,7 @@ class World
         string nick = null;
         be.Read(out nick);
         be.ReadSon("nickname", ref nick);
-        if (!ValidName(nick)) { Pop(c, "invalidname"); return; }
+        if (nick != "" && !ValidName(nick)) { Pop(c, "invalidname"); return; } // "": no Steam name yet, editNickname gives it
         int id = SteamAccount(nick);
         Player p;
         if (!players.TryGetValue(id, out p))

@@ -121,7 +121,8 @@ namespace Steamworks
         internal static void Setup()
         {
             Name = Environment.GetEnvironmentVariable("STEAM_STANDIN_USER");
-            if (string.IsNullOrEmpty(Name)) Name = string.IsNullOrEmpty(Environment.UserName) ? "player" : Environment.UserName;
+            if (Name == null) Name = string.IsNullOrEmpty(Environment.UserName) ? "player" : Environment.UserName;
+            Name = Name.Trim(); // set but blank: a user without a persona name
             Dir = Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR");
             if (string.IsNullOrEmpty(Dir)) Dir = Path.Combine(Path.GetTempPath(), "steam-standin");
             Me = new CSteamID(76561197960265728UL + AccountOf(Name));

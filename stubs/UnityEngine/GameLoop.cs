@@ -129,6 +129,7 @@ namespace UnityEngine
             BeforeFrame = null;
             Time.Reset();
             Input.ResetInputAxes();
+            Random.seed = 0;
         }
 
         internal static void QueueDestroy(Object obj, float delay) => pendingDestroys.Add((obj, Time.timeDouble + Math.Max(0f, delay)));

@@ -94,11 +94,17 @@ public static class Program
             case "hold": Input.SetKey(Key(rest), true); break;
             case "release": Input.SetKey(Key(rest), false); break;
             case "mouse":
+            {
+                // a control pressed and still held captures the move, as in Daikon Forge, before the pointer is over the scene
+                var held = Input.GetMouseButton(0) ? dfInputManager.ControlUnderMouse : null;
                 Input.SetMousePosition(new Vector3(Number(a[0]), Number(Arg(a, 1)), 0));
+                if (held) { Frames(1); held.DoMouseMove(); }
                 dfInputManager.ControlUnderMouse = null;
                 break;
+            }
             case "press": Input.SetMouseButton(Button(rest), true); break;
             case "unpress": Input.SetMouseButton(Button(rest), false); break;
+            case "scroll": Input.SetAxis("Mouse ScrollWheel", Number(rest)); break;
             case "wait": GameLoop.RunFor(Number(rest)); break;
             case "show": Show(); break;
             default: throw new CommandError("unknown command: " + line);
@@ -123,6 +129,8 @@ public static class Program
     {
         var go = GameObject.Find(path);
         var c = go ? go.GetComponent<dfControl>() : null;
+        // of two controls on one path (a hidden list and a new one) the player sees and reaches the visible one
+        if (!(c && c.IsVisible)) c = UnityEngine.Object.FindObjectsOfType<dfControl>().FirstOrDefault(x => x.IsVisible && PathOf(x.transform) == path);
         return c && c.IsVisible ? c : throw new CommandError("no visible control at " + path);
     }
 
@@ -175,6 +183,8 @@ public static class Program
         var visible = new HashSet<dfControl>(UnityEngine.Object.FindObjectsOfType<dfControl>().Where(c => c.IsVisible));
         foreach (var root in visible.Select(c => c.transform.root).Distinct().ToArray()) Show(root, "", visible);
     }
+
+    static string PathOf(Transform t) => (t.parent ? PathOf(t.parent) : "") + "/" + t.name;
 
     static void Show(Transform t, string parentPath, HashSet<dfControl> visible)
     {

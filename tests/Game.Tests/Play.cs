@@ -14,6 +14,9 @@ static class Play
     public static void Fresh(string user = "tester")
     {
         GameLoop.Reset();
+        // the escape stacks are statics that outlive the engine, as a new process would not
+        TouchManager.ClearEscapeStack();
+        while (TouchManager.popUI != null) TouchManager.popUI = null;
         SteamAPI.Shutdown();
         Dir = Path.Combine(Path.GetTempPath(), "blockships-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", Path.Combine(Dir, "data"));

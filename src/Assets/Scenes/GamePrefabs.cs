@@ -54,6 +54,8 @@ public static class GamePrefabs
 		ship = Hull<Ship>("Ship", "Default", false, grey, dark, deadBody);
 		var rb = ship.gameObject.AddComponent<Rigidbody>();
 		rb.useGravity = false;
+		rb.drag = ship.damping; // the ship's damping, as its prefab's body had it
+		rb.angularDrag = ship.rotDamping;
 		rb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezePositionY;
 		ship.rigid = rb;
 		ship.shipPhysx = ship.gameObject.AddComponent<AirShipPhysX>();
@@ -61,7 +63,7 @@ public static class GamePrefabs
 		terrain = Hull<Terrain>("Terrain", "Terrain", true, green, brown, deadBody);
 		terrain.chunk.boolStatic = true;
 
-		var core = Part<CoreDevice>("Core", "coredevice", 100, sky, "The heart of the ship: lose it and the ship is lost.", true, false);
+		var core = Part<CoreDevice>("Core", "coredevice", 100, sky, "The heart of the ship: lose it and the ship is lost.");
 		core.boolCanRot = false;
 		core.superTimeLen = 0;
 		var cannon = Gun<Cannon>("Cannon", "cannon", dark, "Fires heavy shells that push the enemy back.",
@@ -125,6 +127,7 @@ public static class GamePrefabs
 		unlocks = new Device[] { cannon, minigun, torpedo, aagun };
 
 		grid = Go("Grid", root, "Grid").AddComponent<BoxCollider>();
+		grid.isTrigger = true; // the designer's ray meets it; it adds no mass to the ship it lies on
 		grid.size = new Vector3(4096, 1, 4096);
 		Model(grid.transform, "mesh", new Vector3(0.5f, 0.51f, 0.5f), new Vector3(16, 1, 16), grey, quad).renderer.enabled = false;
 		cursor = Go("Cursor", root).AddComponent<DesignCursor>();
@@ -141,7 +144,9 @@ public static class GamePrefabs
 		army.nameLabel = Text(army.transform, new Vector3(0, 5, 0));
 		army.glowPrefab = Fx(root, "Glow", Color.yellow).transform;
 		island = Go("Island", root).AddComponent<IslandIcon>();
-		Model(island.transform, "body", Vector3.zero, new Vector3(8, 1, 8), green).AddComponent<BoxCollider>();
+		var islandBody = Model(island.transform, "body", Vector3.zero, new Vector3(8, 1, 8), green);
+		islandBody.layer = LayerMask.NameToLayer("Terrain"); // a dragged army looks for islands on the terrain layer
+		islandBody.AddComponent<BoxCollider>();
 		island.flag = Model(island.transform, "flag", new Vector3(0, 3, 0), new Vector3(1.5f, 1, 1), Color.white, quad).renderer;
 		island.cityObj = Model(island.transform, "city", new Vector3(0, 1.5f, 0), new Vector3(3, 2, 3), grey);
 		island.nameLabel = Text(island.transform, new Vector3(0, 5, 0));

@@ -97,14 +97,19 @@ public static class Worldmap
 		// the island world
 		var world = Panel<IslandWorldPanel>(ui, null, "islandsTrans");
 		world.islandsTrans = Go("Islands").transform;
+		world.initDistance = 30; // neighbours in view together (the camera stands 30..50 off its anchor), as the army drag needs
 		world.batteryLabel.transform.parent = Control<dfPanel>(world.transform, "battery").transform;
+		world.batteryLabel.transform.parent.GetComponent<dfControl>().Tooltip = "@batterytip"; // Translator words the @keys
+		world.surrenderButton.Tooltip = "@surrendertip";
 		Hide(world.newMailIcon, world.focusIcon, world.surrenderButton, world.talkButton, world.editButton);
 		Panel<IslandUI>(ui).islandPlayerItemPrefab = Item<dfPanel, dfLabel>(prefabs, "IslandPlayerItem", "name", "avatar");
 		Panel<ArmyUI>(ui);
 		Panel<MailPanel>(ui).mailButtonPrefab = Item<dfSlicedSprite, dfLabel>(prefabs, "MailButton", "title", "text", "avatar").gameObject;
 		var leader = Item<dfPanel, dfLabel>(prefabs, "LeaderInfor", "index", "name", "num", "avatar").gameObject;
 		Panel<LeaderBoard>(ui).leaderInforPrefab = leader;
-		Panel<KingdomPanel>(ui).leaderInforPrefab = leader;
+		var kingdom = Panel<KingdomPanel>(ui);
+		kingdom.leaderInforPrefab = leader;
+		kingdom.betrayButton.Tooltip = "@betraytip";
 
 		// PvP
 		var servers = Panel<ServerListPanel>(ui);
@@ -132,10 +137,13 @@ public static class Worldmap
 		Button(terrainEdit.transform, "levelEditButton", () => LevelEdit.Instance.Open());
 		var attr = Item<dfPanel, dfRichTextLabel>(prefabs, "AttrEdit", "Label");
 		Control<dfTextbox>(attr.transform, "box");
-		Panel<LevelEdit>(ui).attrEditPrefab = attr;
+		Panel<LevelEdit>(terrainEdit.transform).attrEditPrefab = attr; // part of the terrain editor: it closes with it
 		Panel<MapSettingPanel>(ui);
 		Panel<MapEditor>(ui, null, "actionPanel");
-		Panel<ShipEditor>(ui, null, "actionPanel").gridObj = Go("ShipGrid", null, false);
+		var shipEditor = Panel<ShipEditor>(ui, null, "actionPanel");
+		shipEditor.gridObj = Go("ShipGrid", null, false);
+		shipEditor.tags = new[] { "ship" }; // the tag the auto fight's enemy list asks the workshop for
+		shipEditor.distanceSlider.MaxValue = 1; // the AI keeps 40..50 × bestDistance (0.5 by default)
 		var workshop = Panel<Workshop>(ui);
 		workshop.changenoteTextBox.transform.parent = Control<dfPanel>(workshop.panel.transform, "changenote").transform;
 		foreach (var c in new dfControl[] { workshop.descTextBox, workshop.panelLabel, workshop.publishButton })
@@ -151,6 +159,7 @@ public static class Worldmap
 		var tutorial = Mode<TutorialPlayMode>(ui, PlayMode.Mode.ShipBattle, "100", "010");
 		foreach (var c in tutorial.GetComponentsInChildren<dfControl>(true))
 			if (c.name.StartsWith("guid_") || c.name == "picPanel" || c.name.EndsWith("Button")) Hide(c);
+		tutorial.retryButton.Click += delegate { tutorial.OnEscape(); }; // bound in the scene: in a fight, Escape's retry
 
 		// screens that only other code's calls bring up
 		Panel<ScorePanel>(ui);

@@ -66,6 +66,7 @@ public class TeamPanel : Panel {
         for (int i = 0; i < 2; ++i)
         {
             playerNum[i] = 0;
+            playerNumLabel[i].Text = "0";
             foreach (Transform item in scrolls[i])
             {
                 Destroy(item.gameObject);

@@ -19,7 +19,15 @@ public class AirShipPhysX : MonoBehaviour
         capsules = new CapsuleCollider[Chunk.size, Chunk.size];
         vehicle.chunk.onAddCube += v =>
         {
-            var c = gameObject.AddComponent<CapsuleCollider>();
+            // a reload (Chunk.Clear) drops the cubes without a word: their colliders go with them
+            for (int x = 0; x < Chunk.size; x++)
+                for (int z = 0; z < Chunk.size; z++)
+                    if (capsules[x, z] != null && vehicle.chunk.cubes[x, z] == null)
+                    {
+                        Destroy(capsules[x, z]);
+                        capsules[x, z] = null;
+                    }
+            var c = capsules[v.x, v.z] ?? gameObject.AddComponent<CapsuleCollider>();
             c.radius = 0.5f;
             capsules[v.x, v.z] = c;
             SetHeight(c, v);

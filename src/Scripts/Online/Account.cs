@@ -44,7 +44,7 @@ public class Account : MonoBehaviour
     {
         get
         {
-            return SteamFriends.GetPersonaName();
+            return string.IsNullOrEmpty(m_nickname) ? SteamFriends.GetPersonaName() : m_nickname;
         }
         set
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 public class CoreDevice : Device {
 	public override void OnAddToVehicle() {
 		base.OnAddToVehicle();
-		(vehicle as Ship).core = this;
+		if(vehicle is Ship) (vehicle as Ship).core = this;
 	}
 
 	public override void CaculateState ()

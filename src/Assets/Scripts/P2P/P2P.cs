@@ -80,7 +80,7 @@ public class P2P : MonoBehaviour {
     }
 
     void _BE(CSteamID steamID, BinaryReader im) {
-        ushort length = im.ReadUInt16();
+        int length = (int)im.ReadUInt32();
         byte[] bytes = im.ReadBytes(length);
 
         BE be = new BE(bytes);

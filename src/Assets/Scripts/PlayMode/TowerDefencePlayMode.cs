@@ -36,6 +36,11 @@ public class TowerDefencePlayMode : PlayMode {
 		if(team ==1)
 			GenerateNPCs(1);
 	}
+	protected override void Close()
+	{
+		base.Close();
+		BaseDesign.Instance.Close();
+	}
 	void OnCoreDie(Target t)
 	{
 		Lose();

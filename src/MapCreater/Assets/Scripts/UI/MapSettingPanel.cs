@@ -60,19 +60,21 @@ public class MapSettingPanel : Panel,EscapeHandler
 
     void OnChangeWidth(string text)
     {
-        if (!int.TryParse(text, out width))
+        int v;
+        if (!int.TryParse(text, out v))
         {
             return;
         }
-        width = Mathf.Clamp(width, 1, 10);
+        width = Mathf.Clamp(v, 1, 10);
     }
 
     void OnChangeHeight(string text)
     {
-        if (!int.TryParse(text, out height))
+        int v;
+        if (!int.TryParse(text, out v))
         {
             return;
         }
-        height = Mathf.Clamp(height, 1, 10);
+        height = Mathf.Clamp(v, 1, 10);
     }
 }
