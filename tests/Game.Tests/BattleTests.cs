@@ -56,8 +56,7 @@ public class BattleTests
         Play.Do("click /UIRoot/BaseDesign/devicePanel/designerUI/panel/" + part);
         for (int i = 0; i < cells.Length; i += 2)
         {
-            var p = Camera.main.WorldToScreenPoint(ship.trans.TransformPoint(new Vector3(cells[i], -0.5f, cells[i + 1])));
-            Play.Do("mouse " + p.x + " " + p.y, "press 0", "unpress 0");
+            Play.Do(Play.At(ship.trans.TransformPoint(new Vector3(cells[i], -0.5f, cells[i + 1]))), "press 0", "unpress 0");
         }
         Play.Do("click /UIRoot/BaseDesign/backButton");
     }

@@ -74,7 +74,7 @@ public class IslandWarTests
             var mid = (army.transform.position + target.transform.position) / 2 - IslandAnchor.Instance.transform.position;
             Play.Do("mouse 640 100", "press 0", FormattableString.Invariant($"mouse {640 - mid.x / 0.05f} {100 - mid.z / 0.05f}"), "unpress 0", "wait 1");
             bob.Send(BE.New("reduceArmy", bob.id).A("pts", 18000)); // bob's army spent: few ships, then the island's defence
-            Play.Do(W.At(army.transform.position), "press 0", W.At(target.transform.position), "unpress 0");
+            Play.Do(Play.At(army.transform.position), "press 0", Play.At(target.transform.position), "unpress 0");
             W.Until(() => IslandPlayMode.Instance.gameObject.activeSelf && BattleManager.Instance.ships.Any(s => s.team == Vehicle.Team.Red));
             Assert.InRange(BattleManager.Instance.ships.Count(s => s.team == Vehicle.Team.Blue), 1, 5); // five a side at most
             Assert.NotEmpty(IslandPlayMode.Instance.GetComponentsInChildren<Follow3DUI>());
@@ -111,7 +111,7 @@ public class IslandWarTests
                 LeaderBoard.Instance.scrollPanel.GetComponentsInChildren<dfTextureSprite>().All(a => a.Texture != null));
             Assert.Equal(new[] { "alice", "bob" }, LeaderBoard.Instance.scrollPanel.GetComponentsInChildren<dfLabel>().Where(l => l.name == "name").Select(l => l.Text));
             Play.Do("key Escape", "wait 1");
-            Play.Do(W.At(W.Icon(0, 0).transform.position), "press 0", "unpress 0");
+            Play.Do(Play.At(W.Icon(0, 0).transform.position), "press 0", "unpress 0");
             W.Until(() => Play.Visible("/UIRoot/IslandWorldPanel/surrenderButton"));
             Play.Do("click /UIRoot/IslandWorldPanel/surrenderButton", "click /UIRoot/PopPanel/okButton");
             W.Until(() => Account.Instance.kingID == bob.id);

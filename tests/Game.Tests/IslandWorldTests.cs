@@ -38,17 +38,11 @@ public class IslandWorldTests
         }
     }
 
-    internal static string At(Vector3 world)
-    {
-        var p = Camera.main.WorldToScreenPoint(world);
-        return FormattableString.Invariant($"mouse {p.x} {p.y}");
-    }
-
     internal static IslandIcon Icon(int x, int z) => UnityEngine.Object.FindObjectsOfType<IslandIcon>().FirstOrDefault(i => i.island.pos == new Vector2Int(x, z));
 
     static void ClickIsland(int x, int z)
     {
-        Play.Do(At(Icon(x, z).transform.position), "press 0", "unpress 0");
+        Play.Do(Play.At(Icon(x, z).transform.position), "press 0", "unpress 0");
         Until(() => IslandUI.Instance.IsOpen && IslandUI.Instance.focus.pos == new Vector2Int(x, z));
     }
 
@@ -200,7 +194,7 @@ public class IslandWorldTests
         Assert.Equal(6000, BaseDesign.Instance.designPoints);
         Assert.Equal(16, MapData.Instance.terrainList.Count);
         int before = Heights();
-        Play.Do("click /UIRoot/BaseDesign/devicePanel/designerUI/panel/AddBlockTool", At(new Vector3(0.5f, 3, 0.5f)), "press 0", "unpress 0", "press 1", "unpress 1");
+        Play.Do("click /UIRoot/BaseDesign/devicePanel/designerUI/panel/AddBlockTool", Play.At(new Vector3(0.5f, 3, 0.5f)), "press 0", "unpress 0", "press 1", "unpress 1");
         Assert.Equal(before + 1, Heights());
         Back();
         Edit(1, 0);

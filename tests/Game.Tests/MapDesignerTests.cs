@@ -10,11 +10,7 @@ public class MapDesignerTests
         List = "/UIRoot/ItemListPanel(Clone)/", Npc = "/UIRoot/ToolBox/NPCInfor(Clone)/";
 
     // the mouse over a world point of the map being edited (the empty ground's grid lies at y = -0.5)
-    static string At(float x, float z, float y = -0.5f)
-    {
-        var p = Camera.main.WorldToScreenPoint(new Vector3(x, y, z));
-        return FormattableString.Invariant($"mouse {p.x} {p.y}");
-    }
+    static string At(float x, float z, float y = -0.5f) => Play.At(new Vector3(x, y, z));
 
     // the part picked from the designer's panel and planted at (x, z), then a right click back to the panel
     static void Plant(string part, float x, float z, float y = -0.5f) =>

@@ -44,6 +44,13 @@ static class Play
         }
     }
 
+    // the host's mouse command for the screen point where the main camera sees a world point
+    public static string At(Vector3 world)
+    {
+        var p = Camera.main.WorldToScreenPoint(world);
+        return FormattableString.Invariant($"mouse {p.x} {p.y}");
+    }
+
     public static dfControl Control(string path)
     {
         var go = GameObject.Find(path);

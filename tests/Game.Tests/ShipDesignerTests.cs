@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -14,11 +13,7 @@ public class ShipDesignerTests
     static Ship ship => ShipEditor.Instance.focusShip;
 
     // the host's mouse command for a point of the ship's grid: y -0.5 an empty cell, -0.3 the front of a one-high block
-    static string At(double x, double z, double y = -0.3)
-    {
-        var p = Camera.main.WorldToScreenPoint(ship.trans.TransformPoint(new Vector3((float)x, (float)y, (float)z)));
-        return string.Format(CultureInfo.InvariantCulture, "mouse {0:0.##} {1:0.##}", p.x, p.y);
-    }
+    static string At(double x, double z, double y = -0.3) => Play.At(ship.trans.TransformPoint(new Vector3((float)x, (float)y, (float)z)));
 
     static ChunkData.Data Cell(int x, int z) => ship.chunk.GetData(x + 8, z + 8);
 

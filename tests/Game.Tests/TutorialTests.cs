@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,8 +14,7 @@ public class TutorialTests
     static string Aim(int x, int z)
     {
         int h = Me.chunk.GetData(x + 8, z + 8).height;
-        var p = Camera.main.WorldToScreenPoint(Me.trans.TransformPoint(new Vector3(x, h == 0 ? -0.5f : h - 1, z)));
-        return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", p.x, p.y);
+        return Play.At(Me.trans.TransformPoint(new Vector3(x, h == 0 ? -0.5f : h - 1, z)));
     }
 
     static void Place(string part, int x, int z)
