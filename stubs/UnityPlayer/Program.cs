@@ -12,8 +12,11 @@ public static class Program
 {
     public class CommandError : Exception { public CommandError(string message) : base(message) { } }
 
+    static bool realTime;
+
     static int Main(string[] args)
     {
+        realTime = true;
         TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
         bool echo = args.Length > 0 || Console.IsInputRedirected;
         try { GameLoop.Start(Assembly.Load("Assembly-CSharp")); }
@@ -105,7 +108,15 @@ public static class Program
             case "press": Input.SetMouseButton(Button(rest), true); break;
             case "unpress": Input.SetMouseButton(Button(rest), false); break;
             case "scroll": Input.SetAxis("Mouse ScrollWheel", Number(rest)); break;
-            case "wait": GameLoop.RunFor(Number(rest)); break;
+            case "wait":
+            {
+                // the player's frames keep pace with the clock (tests step without it), so answers from the server
+                // or another player come in
+                var until = DateTime.UtcNow.AddSeconds(Number(rest));
+                GameLoop.RunFor(Number(rest));
+                if (realTime && until > DateTime.UtcNow) System.Threading.Thread.Sleep(until - DateTime.UtcNow);
+                break;
+            }
             case "show": Show(); break;
             default: throw new CommandError("unknown command: " + line);
         }
