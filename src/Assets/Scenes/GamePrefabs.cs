@@ -70,7 +70,7 @@ public static class GamePrefabs
 			Shot<CannonBullet>("CannonBullet", dark), 20, 40, 25, 1, 0, -5);
 		cannon.pushForce = 50;
 		var minigun = Gun<Minigun>("Minigun", "minigun", grey, "Fires a stream of light bullets.",
-			Shot<FlyBullet>("MinigunBullet", Color.yellow), 15, 8, 50, 0.3f);
+			Shot<FlyBullet>("MinigunBullet", Color.yellow), 15, 2, 50, 0.3f);
 		var torpedo = Gun<Torpedo>("Torpedo", "torpedo", sky, "Launches a slow, heavy torpedo.",
 			Shot<FlyBullet>("TorpedoBullet", sky), 25, 80, 10, 3);
 		torpedo.bulletHP = 20;
@@ -104,6 +104,7 @@ public static class GamePrefabs
 		wall.AddComponent<TriggerSender>();
 		wall.AddComponent<PosShake>();
 		shield.rangeIndicator = wall.transform;
+		shield.maxEnergy = 150; shield.recoverRate = 10;
 		var deco = Part<Deco>("Tree", "deco", 1, green, "Decoration.", false, true);
 		deco.superTimeLen = 0;
 		playerBirths = new[] { Birth<PlayerBirth>("PlayerBirthBlue", "playerbirth", Color.blue), Birth<PlayerBirth>("PlayerBirthRed", "playerbirth", Color.red) };
@@ -302,6 +303,7 @@ public static class GamePrefabs
 		w.shootElapse = elapse;
 		w.gunPitch = pitch;
 		w.gravity = gravity;
+		w.superAttackRate = 2; w.superShootRate = 2;
 		w.attackTypes = targets.Length > 0 ? targets : new[] { Dev, C1, CX };
 		return w;
 	}
