@@ -11,42 +11,20 @@ public delegate void MouseEventHandler(dfControl control, dfMouseEventArgs mouse
 public delegate void FocusEventHandler(dfControl control, dfFocusEventArgs args);
 public delegate void PropertyChangedEventHandler<T>(dfControl control, T value);
 
-public enum dfPivotPoint { TopLeft, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight }
-
-[Flags]
-public enum dfMouseButtons { None = 0, Left = 1, Right = 2, Middle = 4 }
+// numbered row by row from the top left (the default); the game sets the centre
+public enum dfPivotPoint { TopLeft, MiddleCenter = 4 }
 
 public class dfControlEventArgs
 {
-    public dfControl Source { get; set; }
     public bool Used { get; private set; }
-    public dfControlEventArgs(dfControl source) { Source = source; }
     public void Use() { Used = true; }
 }
 
-public class dfFocusEventArgs : dfControlEventArgs
-{
-    public dfControl LostFocus { get; private set; }
-    public dfFocusEventArgs(dfControl gotFocus, dfControl lostFocus) : base(gotFocus) { LostFocus = lostFocus; }
-}
+public class dfFocusEventArgs : dfControlEventArgs { }
 
 public class dfMouseEventArgs : dfControlEventArgs
 {
-    public dfMouseButtons Buttons { get; set; }
-    public int Clicks { get; set; }
-    public Vector2 Position { get; set; }
-    public Vector2 MoveDelta { get; set; }
-    public float WheelDelta { get; set; }
-
-    public dfMouseEventArgs(dfControl source) : this(source, dfMouseButtons.Left, 1, Input.mousePosition, 0f) { }
-
-    public dfMouseEventArgs(dfControl source, dfMouseButtons buttons, int clicks, Vector2 position, float wheelDelta) : base(source)
-    {
-        Buttons = buttons;
-        Clicks = clicks;
-        Position = position;
-        WheelDelta = wheelDelta;
-    }
+    public Vector2 Position { get; set; } = Input.mousePosition;
 }
 
 public class dfControl : MonoBehaviour
@@ -89,13 +67,11 @@ public class dfControl : MonoBehaviour
     {
         if (visible == visibleRaised) return;
         visibleRaised = visible;
-        Signal("OnIsVisibleChanged", this, visible);
         if (IsVisibleChanged != null) IsVisibleChanged(this, visible);
         foreach (var c in Controls) c.RaiseVisible(c.IsVisible); // as Daikon Forge, the children hear it too
     }
 
     public void Show() { IsVisible = true; }
-    public void Hide() { IsVisible = false; }
 
     public bool IsEnabled { get { return isEnabled; } set { isEnabled = value; } }
     public void Enable() { IsEnabled = true; }
@@ -117,7 +93,6 @@ public class dfControl : MonoBehaviour
             Vector2 delta = value - size;
             relativePosition -= new Vector3(delta.x * (p % 3) / 2f, delta.y * (p / 3) / 2f, 0f);
             size = value;
-            Signal("OnSizeChanged", this, value);
             if (SizeChanged != null) SizeChanged(this, value);
         }
     }
@@ -200,15 +175,6 @@ public class dfControl : MonoBehaviour
         child.zOrder = NextZOrder(transform, child);
     }
 
-    public T AddControl<T>() where T : dfControl
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.parent = transform;
-        var c = go.AddComponent<T>();
-        c.zOrder = NextZOrder(transform, c);
-        return c;
-    }
-
     public dfControl AddPrefab(GameObject prefab) { return AddPrefab(transform, prefab); }
 
     internal static dfControl AddPrefab(Transform parent, GameObject prefab)
@@ -267,41 +233,40 @@ public class dfControl : MonoBehaviour
         var old = dfGUIManager.ActiveControl;
         if (old == this) return;
         dfGUIManager.ActiveControl = this;
-        var args = new dfFocusEventArgs(this, old);
-        Signal("OnGotFocus", this, args);
+        var args = new dfFocusEventArgs();
         if (GotFocus != null) GotFocus(this, args);
     }
 
-    public void DoClick() { DoClick(new dfMouseEventArgs(this)); }
-    public void DoDoubleClick() { DoDoubleClick(new dfMouseEventArgs(this, dfMouseButtons.Left, 2, Input.mousePosition, 0f)); }
+    public void DoClick() { DoClick(new dfMouseEventArgs()); }
+    public void DoDoubleClick() { DoDoubleClick(new dfMouseEventArgs()); }
 
     // mouse events go to this (enabled) control and then to its parents, until a handler uses them
     public void DoClick(dfMouseEventArgs args) { Bubble(c => c.OnClick(args), args); }
-    public void DoDoubleClick(dfMouseEventArgs args) { Bubble(c => c.Raise(c.DoubleClick, "OnDoubleClick", args), args); }
+    public void DoDoubleClick(dfMouseEventArgs args) { Bubble(c => c.Raise(c.DoubleClick, args), args); }
 
     public void DoMouseUp(dfMouseEventArgs args = null)
     {
-        args = args ?? new dfMouseEventArgs(this);
-        Bubble(c => c.Raise(c.MouseUp, "OnMouseUp", args), args);
+        args = args ?? new dfMouseEventArgs();
+        Bubble(c => c.Raise(c.MouseUp, args), args);
     }
 
     public void DoMouseMove(dfMouseEventArgs args = null)
     {
-        args = args ?? new dfMouseEventArgs(this);
-        Bubble(c => c.Raise(c.MouseMove, "OnMouseMove", args), args);
+        args = args ?? new dfMouseEventArgs();
+        Bubble(c => c.Raise(c.MouseMove, args), args);
     }
 
     public void DoMouseDown(dfMouseEventArgs args = null)
     {
-        args = args ?? new dfMouseEventArgs(this);
+        args = args ?? new dfMouseEventArgs();
         if (CanFocus && isEnabled) Focus();
-        Bubble(c => c.Raise(c.MouseDown, "OnMouseDown", args), args);
+        Bubble(c => c.Raise(c.MouseDown, args), args);
     }
 
-    public void DoMouseEnter(dfMouseEventArgs args = null) { Raise(MouseEnter, "OnMouseEnter", args ?? new dfMouseEventArgs(this)); }
-    public void DoMouseLeave(dfMouseEventArgs args = null) { Raise(MouseLeave, "OnMouseLeave", args ?? new dfMouseEventArgs(this)); }
+    public void DoMouseEnter(dfMouseEventArgs args = null) { Raise(MouseEnter, args ?? new dfMouseEventArgs()); }
+    public void DoMouseLeave(dfMouseEventArgs args = null) { Raise(MouseLeave, args ?? new dfMouseEventArgs()); }
 
-    protected virtual void OnClick(dfMouseEventArgs args) { Raise(Click, "OnClick", args); }
+    protected virtual void OnClick(dfMouseEventArgs args) { Raise(Click, args); Signal("OnClick", this, args); }
 
     void Bubble(Action<dfControl> raise, dfMouseEventArgs args)
     {
@@ -310,13 +275,13 @@ public class dfControl : MonoBehaviour
             if (c.isEnabled) raise(c);
     }
 
-    void Raise(MouseEventHandler handler, string message, dfMouseEventArgs args)
+    void Raise(MouseEventHandler handler, dfMouseEventArgs args)
     {
         if (handler != null) handler(this, args);
-        Signal(message, this, args);
     }
 
-    // calls the method of that name on this control's other components, as Daikon Forge's Signal
+    // calls the method of that name on this control's other components, as Daikon Forge's Signal (the game's scripts
+    // define OnClick only)
     protected void Signal(string method, params object[] args)
     {
         foreach (var component in GetComponents<MonoBehaviour>())

@@ -18,7 +18,6 @@ public abstract class dfTextControl : dfControl
         {
             if (value == text) return;
             text = value;
-            Signal("OnTextChanged", this, value);
             if (TextChanged != null) TextChanged(this, value);
         }
     }
@@ -38,7 +37,6 @@ public class dfTextbox : dfTextControl
     public void Submit(string value)
     {
         Text = value;
-        Signal("OnTextSubmitted", this, text);
         if (TextSubmitted != null) TextSubmitted(this, text);
     }
 }
@@ -117,11 +115,10 @@ public class dfTextureSprite : dfControl
 
 public class dfSlider : dfControl
 {
-    [SerializeField] protected float minValue, maxValue = 100f, rawValue;
+    [SerializeField] protected float maxValue = 100f, rawValue;
 
     public event PropertyChangedEventHandler<float> ValueChanged;
 
-    public float MinValue { get { return minValue; } set { minValue = value; Value = rawValue; } }
     public float MaxValue { get { return maxValue; } set { maxValue = value; Value = rawValue; } }
 
     public float Value
@@ -129,10 +126,9 @@ public class dfSlider : dfControl
         get { return rawValue; }
         set
         {
-            value = Mathf.Clamp(value, minValue, maxValue);
+            value = Mathf.Clamp(value, 0, maxValue);
             if (value == rawValue) return;
             rawValue = value;
-            Signal("OnValueChanged", this, value);
             if (ValueChanged != null) ValueChanged(this, value);
         }
     }
@@ -151,7 +147,6 @@ public class dfCheckbox : dfControl
         {
             if (value == isChecked) return;
             isChecked = value;
-            Signal("OnCheckChanged", this, value);
             if (CheckChanged != null) CheckChanged(this, value);
         }
     }
@@ -171,8 +166,6 @@ public class dfDropdown : dfControl
 
     public event PropertyChangedEventHandler<int> SelectedIndexChanged;
 
-    public string[] Items { get { return items; } }
-
     public void AddItem(string item)
     {
         Array.Resize(ref items, items.Length + 1);
@@ -187,7 +180,6 @@ public class dfDropdown : dfControl
             value = Math.Max(-1, Math.Min(items.Length - 1, value));
             if (value == selectedIndex) return;
             selectedIndex = value;
-            Signal("OnSelectedIndexChanged", this, value);
             if (SelectedIndexChanged != null) SelectedIndexChanged(this, value);
         }
     }

@@ -1,25 +1,13 @@
 // Stand-in for Daikon Forge GUI's tweens (the asset can't be had here): components that move a
 // field or property of another component from StartValue to EndValue over Length seconds of game
-// time, with an easing curve and a loop type.
+// time, linear or cubic, once or back and forth.
 using System;
 using System.Reflection;
 using UnityEngine;
 
-public enum dfEasingType
-{
-    Linear, Bounce, Spring,
-    BackEaseIn, BackEaseOut, BackEaseInOut,
-    CircEaseIn, CircEaseOut, CircEaseInOut,
-    CubicEaseIn, CubicEaseOut, CubicEaseInOut,
-    ElasticEaseIn, ElasticEaseOut, ElasticEaseInOut,
-    ExpoEaseIn, ExpoEaseOut, ExpoEaseInOut,
-    QuadEaseIn, QuadEaseOut, QuadEaseInOut,
-    QuartEaseIn, QuartEaseOut, QuartEaseInOut,
-    QuintEaseIn, QuintEaseOut, QuintEaseInOut,
-    SineEaseIn, SineEaseOut, SineEaseInOut
-}
+public enum dfEasingType { Linear, CubicEaseIn }
 
-public enum dfTweenLoopType { Once, Loop, PingPong }
+public enum dfTweenLoopType { Once, PingPong }
 
 // a member (field or property) of a component, by name
 [Serializable]
@@ -89,12 +77,6 @@ public abstract class dfTweenComponent<T> : MonoBehaviour
 
     public void Stop() { IsPlaying = false; }
 
-    public void Reset()
-    {
-        IsPlaying = false;
-        Target.SetValue(from);
-    }
-
     protected virtual void Update()
     {
         if (!IsPlaying) return;
@@ -105,14 +87,13 @@ public abstract class dfTweenComponent<T> : MonoBehaviour
             t = Length <= 0 ? 1 : Mathf.Min(1, elapsed / Length);
             if (t >= 1) IsPlaying = false;
         }
-        else if (LoopType == dfTweenLoopType.Loop)
-            t = elapsed % Length / Length;
         else
         {
             float p = elapsed % (2 * Length) / Length;
             t = p <= 1 ? p : 2 - p;
         }
-        Target.SetValue(Lerp(from, to, dfEasing.Evaluate(Function, t)));
+        if (Function == dfEasingType.CubicEaseIn) t = t * t * t;
+        Target.SetValue(Lerp(from, to, t));
     }
 }
 
@@ -141,49 +122,5 @@ public class dfTweenColor32 : dfTweenComponent<Color32>
     {
         return new Color32(Clamp(a.r + (b.r - a.r) * t), Clamp(a.g + (b.g - a.g) * t),
             Clamp(a.b + (b.b - a.b) * t), Clamp(a.a + (b.a - a.a) * t));
-    }
-}
-
-// the easing curves: each "In" curve, its mirror "Out" and the two joined "InOut"
-static class dfEasing
-{
-    public static float Evaluate(dfEasingType type, float t)
-    {
-        if (type == dfEasingType.Linear) return t;
-        if (type == dfEasingType.Bounce) return BounceOut(t);
-        if (type == dfEasingType.Spring) return 1 - Mathf.Cos(t * 4.5f * Mathf.PI) * Mathf.Exp(-6 * t);
-        string name = type.ToString();
-        int i = name.IndexOf("Ease");
-        string kind = name.Substring(0, i), mode = name.Substring(i + 4);
-        if (mode == "In") return In(kind, t);
-        if (mode == "Out") return 1 - In(kind, 1 - t);
-        return t < 0.5f ? In(kind, 2 * t) / 2 : 1 - In(kind, 2 - 2 * t) / 2;
-    }
-
-    static float In(string kind, float t)
-    {
-        switch (kind)
-        {
-            case "Quad": return t * t;
-            case "Cubic": return t * t * t;
-            case "Quart": return t * t * t * t;
-            case "Quint": return t * t * t * t * t;
-            case "Sine": return 1 - Mathf.Cos(t * Mathf.PI / 2);
-            case "Expo": return t <= 0 ? 0 : Mathf.Pow(2, 10 * (t - 1));
-            case "Circ": return 1 - Mathf.Sqrt(1 - t * t);
-            case "Back": return t * t * (2.70158f * t - 1.70158f);
-            default: // Elastic
-                return t <= 0 || t >= 1 ? t : -Mathf.Pow(2, 10 * (t - 1)) * Mathf.Sin((t - 1.075f) * 2 * Mathf.PI / 0.3f);
-        }
-    }
-
-    static float BounceOut(float t)
-    {
-        const float n = 7.5625f, d = 2.75f;
-        if (t < 1 / d) return n * t * t;
-        if (t < 2 / d) { t -= 1.5f / d; return n * t * t + 0.75f; }
-        if (t < 2.5f / d) { t -= 2.25f / d; return n * t * t + 0.9375f; }
-        t -= 2.625f / d;
-        return n * t * t + 0.984375f;
     }
 }

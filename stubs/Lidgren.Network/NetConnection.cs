@@ -20,7 +20,6 @@ namespace Lidgren.Network
 
         public NetConnectionStatus Status { get; private set; }
         public IPEndPoint RemoteEndPoint { get; private set; }
-        public NetIncomingMessage RemoteHailMessage { get; private set; }
         public object Tag { get; set; }
 
         // accepted == null: connect to host:port and send the hail; else read the hail first. Then receive until closed.
@@ -45,7 +44,7 @@ namespace Lidgren.Network
                     RemoteEndPoint = (IPEndPoint)tcp.Client.RemoteEndPoint;
                 }
                 if (accepted == null) Send(hail == null ? new byte[0] : hail.ToArray());
-                else RemoteHailMessage = new NetIncomingMessage(NetIncomingMessageType.Data, this, ReadFrame());
+                else ReadFrame(); // the hail
                 lock (sync)
                 {
                     if (Status == NetConnectionStatus.Disconnected) return;

@@ -1,5 +1,4 @@
 // Stand-in/replacement for Lidgren.Network's messages: byte-aligned little-endian values, strings as a 7-bit length and UTF-8.
-using System;
 using System.IO;
 
 namespace Lidgren.Network
@@ -10,20 +9,10 @@ namespace Lidgren.Network
         readonly BinaryWriter w;
         internal NetOutgoingMessage() { w = new BinaryWriter(stream); }
 
-        public int LengthBytes { get { return (int)stream.Length; } }
         internal byte[] ToArray() { return stream.ToArray(); }
 
         public void Write(byte v) { w.Write(v); }
-        public void Write(sbyte v) { w.Write(v); }
-        public void Write(bool v) { w.Write(v); }
-        public void Write(short v) { w.Write(v); }
-        public void Write(ushort v) { w.Write(v); }
-        public void Write(int v) { w.Write(v); }
         public void Write(uint v) { w.Write(v); }
-        public void Write(long v) { w.Write(v); }
-        public void Write(ulong v) { w.Write(v); }
-        public void Write(float v) { w.Write(v); }
-        public void Write(double v) { w.Write(v); }
         public void Write(string v) { w.Write(v ?? ""); }
         public void Write(byte[] v) { w.Write(v); }
     }
@@ -55,16 +44,7 @@ namespace Lidgren.Network
         public int PositionInBytes { get { return (int)r.BaseStream.Position; } set { r.BaseStream.Position = value; } }
 
         public byte ReadByte() { return r.ReadByte(); }
-        public sbyte ReadSByte() { return r.ReadSByte(); }
-        public bool ReadBoolean() { return r.ReadBoolean(); }
-        public short ReadInt16() { return r.ReadInt16(); }
-        public ushort ReadUInt16() { return r.ReadUInt16(); }
-        public int ReadInt32() { return r.ReadInt32(); }
         public uint ReadUInt32() { return r.ReadUInt32(); }
-        public long ReadInt64() { return r.ReadInt64(); }
-        public ulong ReadUInt64() { return r.ReadUInt64(); }
-        public float ReadSingle() { return r.ReadSingle(); }
-        public double ReadDouble() { return r.ReadDouble(); }
         public string ReadString() { return r.ReadString(); }
 
         public byte[] ReadBytes(int count)

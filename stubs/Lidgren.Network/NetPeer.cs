@@ -18,7 +18,6 @@ namespace Lidgren.Network
 
         public NetPeerConfiguration Configuration { get; private set; }
         public List<NetConnection> Connections { get { lock (connections) return new List<NetConnection>(connections); } }
-        public int ConnectionsCount { get { lock (connections) return connections.Count; } }
 
         public virtual void Start() { }
 
@@ -67,7 +66,6 @@ namespace Lidgren.Network
         public NetClient(NetPeerConfiguration config) : base(config) { }
 
         public NetConnection ServerConnection { get; private set; }
-        public NetConnectionStatus ConnectionStatus { get { return ServerConnection == null ? NetConnectionStatus.None : ServerConnection.Status; } }
 
         public NetConnection Connect(string host, int port, NetOutgoingMessage hailMessage = null)
         {

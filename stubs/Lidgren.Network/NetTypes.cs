@@ -3,8 +3,7 @@ namespace Lidgren.Network
 {
     public class NetPeerConfiguration
     {
-        public NetPeerConfiguration(string appIdentifier) { AppIdentifier = appIdentifier; }
-        public string AppIdentifier { get; private set; }
+        public NetPeerConfiguration(string appIdentifier) { }
         public int Port { get; set; }
     }
 
@@ -12,8 +11,8 @@ namespace Lidgren.Network
 
     public enum NetConnectionStatus : byte { None, InitiatedConnect, Connected, Disconnected }
 
-    // Every method is delivered reliably and in order: the transport is TCP.
-    public enum NetDeliveryMethod { Unreliable, UnreliableSequenced, ReliableUnordered, ReliableSequenced, ReliableOrdered }
+    // Delivered reliably and in order: the transport is TCP.
+    public enum NetDeliveryMethod { ReliableOrdered }
 
     public enum NetSendResult { FailedNotConnected, Sent }
 }

@@ -60,7 +60,6 @@ namespace Steamworks
         Action<T> handler;
 
         public Callback(Action<T> handler) { this.handler = handler; registered.Add(this); }
-        public static Callback<T> Create(Action<T> handler) { return new Callback<T>(handler); }
         public void UnRegister() { registered.Remove(this); }
 
         internal static void Raise(T value)

@@ -71,13 +71,13 @@ namespace Steamworks
             l.Members.Add(new LobbyMember { Id = Me, Pid = Environment.ProcessId });
             Local.Save(PathOf(id), l);
             joined[id] = l;
-            SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = id, m_EChatRoomEnterResponse = 1 });
+            SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = id });
             return SteamAPI.Result(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id });
         }
 
         public static SteamAPICall_t JoinLobby(CSteamID id)
         {
-            uint response = 2;
+            uint response = 2; // 1 entered, 2 no such lobby, 4 full
             Change(id.m_SteamID, l =>
             {
                 if (l.Members.Any(m => m.Id == Me)) response = 1;
@@ -86,7 +86,7 @@ namespace Steamworks
                 return true;
             });
             if (response == 1) joined[id.m_SteamID] = Read(id);
-            var r = new LobbyEnter_t { m_ulSteamIDLobby = id.m_SteamID, m_EChatRoomEnterResponse = response };
+            var r = new LobbyEnter_t { m_ulSteamIDLobby = id.m_SteamID };
             SteamAPI.Post(r);
             return SteamAPI.Result(r);
         }
@@ -190,9 +190,9 @@ namespace Steamworks
                 var oldIds = old.Members.Select(m => m.Id).ToList();
                 var curIds = cur.Members.Select(m => m.Id).ToList();
                 foreach (var m in curIds.Except(oldIds).Where(m => m != Me))
-                    SteamAPI.Post(new LobbyChatUpdate_t { m_ulSteamIDLobby = id, m_ulSteamIDUserChanged = m, m_rgfChatMemberStateChange = (uint)EChatMemberStateChange.k_EChatMemberStateChangeEntered });
+                    SteamAPI.Post(new LobbyChatUpdate_t { m_ulSteamIDUserChanged = m, m_rgfChatMemberStateChange = (uint)EChatMemberStateChange.k_EChatMemberStateChangeEntered });
                 foreach (var m in oldIds.Except(curIds).Where(m => m != Me))
-                    SteamAPI.Post(new LobbyChatUpdate_t { m_ulSteamIDLobby = id, m_ulSteamIDUserChanged = m, m_rgfChatMemberStateChange = (uint)EChatMemberStateChange.k_EChatMemberStateChangeLeft });
+                    SteamAPI.Post(new LobbyChatUpdate_t { m_ulSteamIDUserChanged = m, m_rgfChatMemberStateChange = (uint)EChatMemberStateChange.k_EChatMemberStateChangeLeft });
                 if (old.Data.Count != cur.Data.Count || old.Data.Any(kv => { string v; return !cur.Data.TryGetValue(kv.Key, out v) || v != kv.Value; }))
                     SteamAPI.Post(new LobbyDataUpdate_t { m_ulSteamIDLobby = id, m_ulSteamIDMember = id, m_bSuccess = 1 });
                 joined[id] = cur;

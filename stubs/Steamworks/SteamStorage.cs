@@ -11,10 +11,10 @@ namespace Steamworks
 {
     internal class WorkshopItem
     {
-        public ulong Id, Owner, File, Preview;
+        public ulong Id, Owner, File;
         public string Title, Description, ChangeNote, FileName;
         public string[] Tags;
-        public uint Created, Updated;
+        public uint Updated;
     }
 
     public static class SteamRemoteStorage
@@ -80,7 +80,7 @@ namespace Steamworks
         public static SteamAPICall_t FileShare(string file)
         {
             ulong h = Share(file);
-            return SteamAPI.Result(new RemoteStorageFileShareResult_t { m_eResult = h != 0 ? EResult.k_EResultOK : EResult.k_EResultFileNotFound, m_hFile = new UGCHandle_t(h) });
+            return SteamAPI.Result(new RemoteStorageFileShareResult_t { m_eResult = h != 0 ? EResult.k_EResultOK : EResult.k_EResultFileNotFound });
         }
 
         public static SteamAPICall_t UGCDownloadToLocation(UGCHandle_t h, string location, uint priority)
@@ -105,8 +105,8 @@ namespace Steamworks
             ulong h = Share(file);
             if (h != 0)
             {
-                var it = new WorkshopItem { Id = Local.NextId("workshop"), Owner = Local.Me.m_SteamID, File = h, Preview = Share(preview),
-                    Title = title, Description = description, FileName = file, Tags = tags.ToArray(), Created = Local.Now, Updated = Local.Now };
+                var it = new WorkshopItem { Id = Local.NextId("workshop"), Owner = Local.Me.m_SteamID, File = h,
+                    Title = title, Description = description, FileName = file, Tags = tags.ToArray(), Updated = Local.Now };
                 Local.Save(ItemPath(it.Id), it);
                 r.m_eResult = EResult.k_EResultOK;
                 r.m_nPublishedFileId = new PublishedFileId_t(it.Id);
@@ -129,7 +129,7 @@ namespace Steamworks
         }
 
         public static bool UpdatePublishedFileFile(PublishedFileUpdateHandle_t h, string file) { return Update(h, it => { it.File = Share(file); it.FileName = file; }); }
-        public static bool UpdatePublishedFilePreviewFile(PublishedFileUpdateHandle_t h, string file) { return Update(h, it => it.Preview = Share(file)); }
+        public static bool UpdatePublishedFilePreviewFile(PublishedFileUpdateHandle_t h, string file) { return Update(h, it => { }); }
         public static bool UpdatePublishedFileDescription(PublishedFileUpdateHandle_t h, string text) { return Update(h, it => it.Description = text); }
         public static bool UpdatePublishedFileSetChangeDescription(PublishedFileUpdateHandle_t h, string text) { return Update(h, it => it.ChangeNote = text); }
 

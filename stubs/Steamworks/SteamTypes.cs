@@ -22,15 +22,11 @@ namespace Steamworks
     {
         public uint m_AccountID;
         public AccountID_t(uint id) { m_AccountID = id; }
-        public override string ToString() { return m_AccountID.ToString(); }
     }
 
     public struct AppId_t
     {
-        public uint m_AppId;
-        public AppId_t(uint id) { m_AppId = id; }
-        public static implicit operator AppId_t(uint id) { return new AppId_t(id); }
-        public override string ToString() { return m_AppId.ToString(); }
+        public AppId_t(uint id) { }
     }
 
     // The numeric handles: each converts to its number, so it keys dictionaries and compares as one.
@@ -47,7 +43,6 @@ namespace Steamworks
         public ulong m_PublishedFileId;
         public PublishedFileId_t(ulong id) { m_PublishedFileId = id; }
         public static implicit operator ulong(PublishedFileId_t id) { return id.m_PublishedFileId; }
-        public override string ToString() { return m_PublishedFileId.ToString(); }
     }
 
     public struct UGCQueryHandle_t
@@ -75,7 +70,7 @@ namespace Steamworks
     [Flags] public enum EChatMemberStateChange { k_EChatMemberStateChangeEntered = 1, k_EChatMemberStateChangeLeft = 2, k_EChatMemberStateChangeDisconnected = 4 }
     public enum EChatEntryType { k_EChatEntryTypeInvalid }
     public enum EP2PSend { k_EP2PSendUnreliableNoDelay, k_EP2PSendReliable }
-    public enum EP2PSessionError { k_EP2PSessionErrorNone }
+    public enum EP2PSessionError { }
     public enum EUGCQuery { k_EUGCQuery_RankedByTrend }
     public enum EUserUGCList { k_EUserUGCList_Published }
     public enum EUserUGCListSortOrder { k_EUserUGCListSortOrder_CreationOrderAsc }
@@ -85,14 +80,14 @@ namespace Steamworks
 
     public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
     public struct LobbyMatchList_t { public uint m_nLobbiesMatching; }
-    public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; public uint m_EChatRoomEnterResponse; } // 1 entered, 2 no such lobby, 4 full
+    public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; }
     public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
-    public struct LobbyChatUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDUserChanged; public uint m_rgfChatMemberStateChange; }
+    public struct LobbyChatUpdate_t { public ulong m_ulSteamIDUserChanged; public uint m_rgfChatMemberStateChange; }
     public struct LobbyChatMsg_t { public uint m_iChatID; }
     public struct P2PSessionRequest_t { public CSteamID m_steamIDRemote; }
     public struct P2PSessionConnectFail_t { public CSteamID m_steamIDRemote; public byte m_eP2PSessionError; }
     public struct EncryptedAppTicketResponse_t { public EResult m_eResult; }
-    public struct RemoteStorageFileShareResult_t { public EResult m_eResult; public UGCHandle_t m_hFile; }
+    public struct RemoteStorageFileShareResult_t { public EResult m_eResult; }
     public struct RemoteStoragePublishFileResult_t { public EResult m_eResult; public PublishedFileId_t m_nPublishedFileId; public bool m_bUserNeedsToAcceptWorkshopLegalAgreement; }
     public struct RemoteStorageUpdatePublishedFileResult_t { public EResult m_eResult; public PublishedFileId_t m_nPublishedFileId; public bool m_bUserNeedsToAcceptWorkshopLegalAgreement; }
     public struct RemoteStorageDownloadUGCResult_t { public EResult m_eResult; public UGCHandle_t m_hFile; public string m_pchFileName; }

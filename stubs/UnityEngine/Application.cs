@@ -9,12 +9,8 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static event Action quitting;
-
         public static bool isPlaying => true;
-        public static int loadedLevel { get; internal set; }
         public static string loadedLevelName => GameLoop.loadedLevel;
-        public static string dataPath => AppContext.BaseDirectory;
 
         public static string persistentDataPath
         {
@@ -31,11 +27,7 @@ namespace UnityEngine
         // Unity empties the scene and builds the level at the end of the current frame.
         public static void LoadLevel(string name) => GameLoop.pendingLevel = name;
 
-        public static void Quit()
-        {
-            GameLoop.quitRequested = true;
-            quitting?.Invoke();
-        }
+        public static void Quit() => GameLoop.quitRequested = true;
     }
 
     public class TextAsset : Object
@@ -63,32 +55,18 @@ namespace UnityEngine
             string found = Directory.GetFiles(dir, file + ".*").Where(f => !f.EndsWith(".meta")).OrderBy(f => f).FirstOrDefault();
             return found == null ? null : new TextAsset(file, File.ReadAllBytes(found));
         }
-
-        public static Object Load(string path, Type type) => type.IsInstanceOfType(Load(path)) ? Load(path) : null;
-
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Console.WriteLine("[Warning] " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.WriteLine("[Error] " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.WriteLine("[Error] " + exception);
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
-
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
 
     [AttributeUsage(AttributeTargets.Method)]
-    public class RuntimeInitializeOnLoadMethodAttribute : Attribute
-    {
-        public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
-    }
+    public class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
@@ -97,11 +75,7 @@ namespace UnityEngine
     public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class MultilineAttribute : Attribute
-    {
-        public MultilineAttribute() { }
-        public MultilineAttribute(int lines) { }
-    }
+    public sealed class MultilineAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }

@@ -1,24 +1,19 @@
-// Stand-in for Unity's UnityEngine.Camera, RenderTexture, Screen and Resolution: perspective and orthographic
-// projection between world, screen (origin bottom-left, z = distance) and viewport; rendering gives a blank image.
-using System;
+// Stand-in for Unity's UnityEngine.Camera, RenderTexture, Screen and Resolution: perspective projection between
+// world, screen (origin bottom-left, z = distance) and viewport; rendering gives a blank image.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
     public class Camera : Behaviour
     {
         static readonly List<Camera> cameras = new List<Camera>();
 
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5, depth;
-        public bool orthographic;
+        public float fieldOfView = 60, nearClipPlane = 0.3f;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0.02f);
-        public int cullingMask = -1;
         public RenderTexture targetTexture;
-        public Rect rect = new Rect(0, 0, 1, 1);
-        float aspectSet;
 
         public static Camera main
         {
@@ -32,29 +27,14 @@ namespace UnityEngine
         internal override void OnEngineEnable() { if (!cameras.Contains(this)) cameras.Add(this); }
         internal override void OnEngineDisable() => cameras.Remove(this);
 
-        public Rect pixelRect
-        {
-            get
-            {
-                float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
-                return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
-            }
-        }
-
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
-
-        public float aspect
-        {
-            get => aspectSet > 0 ? aspectSet : pixelHeight > 0 ? pixelRect.width / pixelRect.height : 1;
-            set => aspectSet = value;
-        }
+        Rect pixelRect => targetTexture != null ? new Rect(0, 0, targetTexture.width, targetTexture.height) : new Rect(0, 0, Screen.width, Screen.height);
 
         // Half the view's height and width at distance z.
         Vector2 HalfView(float z)
         {
-            float h = orthographic ? orthographicSize : z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return new Vector2(h * aspect, h);
+            Rect r = pixelRect;
+            float h = z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return new Vector2((int)r.height > 0 ? h * r.width / r.height : h, h);
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -72,7 +52,6 @@ namespace UnityEngine
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Vector3 ViewportToScreenPoint(Vector3 p)
         {
@@ -89,7 +68,7 @@ namespace UnityEngine
         public Ray ViewportPointToRay(Vector3 p)
         {
             Vector3 origin = ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
-            return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
+            return new Ray(origin, origin - transform.position);
         }
 
         public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
@@ -126,8 +105,7 @@ namespace UnityEngine
 
     public struct Resolution
     {
-        public int width, height, refreshRate;
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+        public int width, height;
     }
 
     public static class Screen
@@ -136,19 +114,18 @@ namespace UnityEngine
         public static int height { get; private set; } = 720;
         public static bool fullScreen { get; set; }
         public static bool lockCursor { get; set; }
-        public static bool showCursor { get; set; } = true;
 
         public static Resolution[] resolutions => new[]
         {
-            new Resolution { width = 1024, height = 768, refreshRate = 60 },
-            new Resolution { width = 1280, height = 720, refreshRate = 60 },
-            new Resolution { width = 1366, height = 768, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1024, height = 768 },
+            new Resolution { width = 1280, height = 720 },
+            new Resolution { width = 1366, height = 768 },
+            new Resolution { width = 1920, height = 1080 },
         };
 
         public static Resolution[] GetResolution => resolutions;
 
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static void SetResolution(int w, int h, bool full)
         {

@@ -1,7 +1,6 @@
 // Stand-in for Unity's colliders (UnityEngine.Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider):
 // they hold their shape and give it to Physics in world space (transform position, rotation and scale).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -48,16 +47,7 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        bool colliderEnabled = true;
         public bool isTrigger;
-
-        public bool enabled
-        {
-            get => colliderEnabled;
-            set { colliderEnabled = value; if (gameObject != null) Refresh(); }
-        }
-
-        internal override bool EnabledSelf => colliderEnabled;
 
         public Rigidbody attachedRigidbody
         {
@@ -71,8 +61,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public Bounds bounds => WorldShape().bounds;
 
         internal virtual Shape WorldShape() => Shape.Capsule(transform.position, transform.position, 0);
 
@@ -113,32 +101,21 @@ namespace UnityEngine
     {
         Vector3 centerField;
         float radiusField = 0.5f, heightField = 2;
-        int directionField = 1;
         public Vector3 center { get => centerField; set { centerField = value; Changed(); } }
         public float radius { get => radiusField; set { radiusField = value; Changed(); } }
         public float height { get => heightField; set { heightField = value; Changed(); } }
-        public int direction { get => directionField; set { directionField = value; Changed(); } }
 
+        // Along its local y axis (Unity's default direction, the only one the game uses).
         internal override Shape WorldShape()
         {
             Vector3 p = transform.TransformPoint(center), s = transform.lossyScale;
-            Vector3 axis = transform.rotation * (direction == 0 ? Vector3.right : direction == 1 ? Vector3.up : Vector3.forward);
-            float r = radius * MaxAbs(s[(direction + 1) % 3], s[(direction + 2) % 3]);
-            float half = Math.Max(height * Math.Abs(s[direction]) * 0.5f - r, 0);
+            Vector3 axis = transform.rotation * Vector3.up;
+            float r = radius * MaxAbs(s.z, s.x);
+            float half = Math.Max(height * Math.Abs(s.y) * 0.5f - r, 0);
             return Shape.Capsule(p - axis * half, p + axis * half, r);
         }
     }
 
-    // Approximated by the box around its mesh.
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-
-        internal override Shape WorldShape()
-        {
-            if (sharedMesh == null) return base.WorldShape();
-            Bounds b = sharedMesh.bounds;
-            return Shape.Box(transform.TransformPoint(b.center), transform.rotation, Vector3.Scale(b.extents, Shape.Abs(transform.lossyScale)));
-        }
-    }
+    // The game never gives it a mesh: a point.
+    public class MeshCollider : Collider { }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Component, Behaviour and MonoBehaviour (the engine can't be had here):
-// life cycle by reflection (Awake, OnEnable, Start, updates, OnDisable, OnDestroy), coroutines, Invoke.
+// life cycle by reflection (Awake, OnEnable, Start, updates, OnDisable, OnDestroy), coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,16 +17,9 @@ namespace UnityEngine
         public override string name { get => go?.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
 
-        public bool CompareTag(string tag) => go.tag == tag;
-
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(string type) => go.GetComponent(type);
-        public Component[] GetComponents(Type type) => go.GetComponents(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => go.GetComponentInChildren(type, includeInactive);
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => go.GetComponentsInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public Component GetComponentInParent(Type type) => go.GetComponentInParent(type);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
@@ -34,15 +27,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => go.rigidbody;
         public Collider collider => go.collider;
         public Renderer renderer => go.renderer;
-        public Light light => go.light;
-        public Camera camera => go.camera;
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            go.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            go.BroadcastMessage(methodName, value, options);
-
-        internal void SendMessageInternal(string method, object arg) => go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
 
         // Called when the component becomes active and enabled in the hierarchy / stops being so (colliders register here).
         internal virtual void OnEngineEnable() { }
@@ -93,7 +77,6 @@ namespace UnityEngine
             {
                 if (awoken) mb.CallScript(mb.Methods.OnDestroy);
                 mb.StopAllCoroutines();
-                mb.CancelInvoke();
             }
             destroyed = true;
         }
@@ -121,8 +104,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => engineActive;
-
         internal override bool EnabledSelf => enabledField;
     }
 
@@ -133,8 +114,6 @@ namespace UnityEngine
 
         internal ScriptMethods Methods => methods ??= ScriptMethods.For(GetType());
 
-        public bool useGUILayout { get; set; } = true;
-
         public static void print(object message) => Debug.Log(message);
 
         internal object CallScript(MethodInfo m, params object[] args)
@@ -144,12 +123,10 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); return null; }
         }
 
-        internal bool CallMessage(string methodName, object value)
+        internal void CallMessage(string methodName, object value)
         {
             var m = ScriptMethods.Find(GetType(), methodName);
-            if (m == null) return false;
-            CallScript(m, m.GetParameters().Length == 0 ? null : new[] { value });
-            return true;
+            if (m != null) CallScript(m, m.GetParameters().Length == 0 ? null : new[] { value });
         }
 
         internal void RunStart()
@@ -173,57 +150,10 @@ namespace UnityEngine
             return c;
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = ScriptMethods.Find(GetType(), methodName);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var c = StartCoroutine((IEnumerator)CallScript(m, m.GetParameters().Length == 0 ? null : new[] { value }));
-            if (c != null) c.methodName = methodName;
-            return c;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in GameLoop.coroutines) if (c.owner == this && c.routine == routine) c.done = true;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.done = true;
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var c in GameLoop.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in GameLoop.coroutines) if ((object)c.owner == this) c.done = true;
         }
-
-        // ---- invoke ----
-
-        public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) =>
-            GameLoop.invokes.Add(new GameLoop.Invocation { owner = this, method = methodName, due = Time.timeDouble + time, rate = repeatRate });
-
-        public void CancelInvoke()
-        {
-            foreach (var i in GameLoop.invokes) if ((object)i.owner == this) i.cancelled = true;
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            foreach (var i in GameLoop.invokes) if ((object)i.owner == this && i.method == methodName) i.cancelled = true;
-        }
-
-        public bool IsInvoking() => GameLoop.invokes.Exists(i => (object)i.owner == this && !i.cancelled);
-
-        public bool IsInvoking(string methodName) => GameLoop.invokes.Exists(i => (object)i.owner == this && !i.cancelled && i.method == methodName);
     }
 
     internal sealed class ScriptMethods
@@ -274,7 +204,6 @@ namespace UnityEngine
 
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal bool done;
         internal Phase phase;
         int readyFrame, readyStep;

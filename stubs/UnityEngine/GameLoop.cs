@@ -9,20 +9,10 @@ namespace UnityEngine
 {
     public static class GameLoop
     {
-        internal sealed class Invocation
-        {
-            public MonoBehaviour owner;
-            public string method;
-            public double due;
-            public float rate;
-            public bool cancelled;
-        }
-
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         internal static readonly List<Component> components = new List<Component>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, double due)> pendingDestroys = new List<(Object, double)>();
         static readonly List<(string name, Action build)> scenes = new List<(string, Action)>();
         internal static string pendingLevel;
@@ -30,8 +20,6 @@ namespace UnityEngine
         internal static int fixedSteps;
 
         public static bool quitRequested;
-        public static event Action BeforeFrame;
-        public static int frameCount => Time.frameCount;
 
         public static void RegisterScene(string name, Action build) => scenes.Add((name, build));
 
@@ -53,18 +41,15 @@ namespace UnityEngine
                 if (!go.dontDestroyOnLoad) Object.DestroyNow(go);
             Compact();
             loadedLevel = name;
-            Application.loadedLevel = i;
             scenes[i].build();
         }
 
         public static void Step()
         {
-            BeforeFrame?.Invoke();
             Input.NextFrame();
             Time.frameCount++;
             Time.frameDelta = Time.frameLength * Time.timeScale;
             Time.timeDouble += Time.frameDelta;
-            Time.unscaledTimeDouble += Time.frameLength;
 
             RunStarts();
             while (Time.fixedDeltaTime > 0 && Time.fixedTimeDouble + Time.fixedDeltaTime <= Time.timeDouble + 1e-7)
@@ -81,7 +66,6 @@ namespace UnityEngine
 
             RunStarts();
             foreach (var mb in behaviours.ToArray()) if (Ready(mb)) mb.CallScript(mb.Methods.Update);
-            RunInvokes();
             RunCoroutines(Coroutine.Phase.Frame);
             RunStarts();
             foreach (var mb in behaviours.ToArray()) if (Ready(mb)) mb.CallScript(mb.Methods.LateUpdate);
@@ -118,15 +102,12 @@ namespace UnityEngine
             components.Clear();
             behaviours.Clear();
             coroutines.Clear();
-            invokes.Clear();
             pendingDestroys.Clear();
             scenes.Clear();
             pendingLevel = null;
             loadedLevel = "";
-            Application.loadedLevel = 0;
             fixedSteps = 0;
             quitRequested = false;
-            BeforeFrame = null;
             Time.Reset();
             Input.ResetInputAxes();
             Random.seed = 0;
@@ -150,21 +131,6 @@ namespace UnityEngine
                 if (c.Ready(phase)) c.Advance();
             }
             coroutines.RemoveAll(c => c.done);
-        }
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (i.cancelled || i.due > Time.timeDouble) continue;
-                if (!Object.Alive(i.owner)) { i.cancelled = true; continue; }
-                if (i.rate > 0) i.due += i.rate; else i.cancelled = true;
-                var m = ScriptMethods.Find(i.owner.GetType(), i.method);
-                if (m == null || m.GetParameters().Length > 0)
-                    Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
-                else i.owner.CallScript(m);
-            }
-            invokes.RemoveAll(i => i.cancelled);
         }
 
         static void Compact()

@@ -3,12 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -29,17 +26,10 @@ namespace UnityEngine
             Attach(trans);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
-
         public Transform transform => trans;
-        public GameObject gameObject => this;
 
         public bool activeSelf => activeSelfField;
         public bool activeInHierarchy => activeSelfField && (trans.parent == null || trans.parent.gameObject.activeInHierarchy);
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -63,8 +53,6 @@ namespace UnityEngine
             if (c is MonoBehaviour mb) GameLoop.behaviours.Add(mb);
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         // ---- components ----
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -85,17 +73,11 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 
-        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
-
-        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
-
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
 
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => InChildren(type, includeInactive).FirstOrDefault();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => InChildren(type, includeInactive).ToArray();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
 
@@ -120,26 +102,14 @@ namespace UnityEngine
         public Collider collider => GetComponent<Collider>();
         public Renderer renderer => GetComponent<Renderer>();
         public Light light => GetComponent<Light>();
-        public Camera camera => GetComponent<Camera>();
 
         // ---- messages ----
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        internal void SendMessage(string methodName, object value)
         {
-            bool received = false;
             if (activeInHierarchy)
                 foreach (var c in components.ToArray())
-                    if (c is MonoBehaviour mb && !mb.destroyed && mb.CallMessage(methodName, value)) received = true;
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-            foreach (var child in trans.children.ToArray()) child.gameObject.BroadcastMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
+                    if (c is MonoBehaviour mb && !mb.destroyed) mb.CallMessage(methodName, value);
         }
 
         // ---- finding ----
@@ -168,13 +138,6 @@ namespace UnityEngine
         }
 
         internal static IEnumerable<GameObject> Roots() => GameLoop.gameObjects.Where(g => Alive(g) && g.trans.parent == null).ToArray();
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            GameLoop.gameObjects.Where(g => Alive(g) && g.tag == tag && g.activeInHierarchy).ToArray();
 
         // ---- destruction ----
 

@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => DestroyNow(obj);
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyNow(obj);
-
         internal static void DestroyNow(Object obj)
         {
             if (!Alive(obj)) return;
@@ -81,18 +79,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 
-        // Live components of type T on active objects (enabled behaviours only): for physics, cameras, etc.
-        internal static IEnumerable<T> AllActive<T>() where T : Component
-        {
-            foreach (var c in GameLoop.components.ToArray())
-                if (c is T t && c.engineActive && !c.destroyed) yield return t;
-        }
-
         // ---- instantiation ----
-
-        public static Object Instantiate(Object original) => Clone(original, null, default);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, position, rotation);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, default);
 

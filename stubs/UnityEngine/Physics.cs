@@ -8,11 +8,7 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
     [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126
-    }
+    public enum RigidbodyConstraints { None = 0, FreezePositionY = 4, FreezeRotationX = 16, FreezeRotationZ = 64 }
 
     // Its values sit in an immutable record: a struct whose only field is a private reference counts as assigned
     // for the C# compiler, as Unity's did for the scripts (they read hits that an `out` may not have set).
@@ -24,11 +20,8 @@ namespace UnityEngine
         Data D => data ?? new Data(Vector3.zero, Vector3.zero, 0, null);
 
         public Vector3 point { get => D.point; set => data = D with { point = value }; }
-        public Vector3 normal { get => D.normal; set => data = D with { normal = value }; }
         public float distance { get => D.distance; set => data = D with { distance = value }; }
         public Collider collider => D.collider;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Rigidbody : Component
@@ -41,9 +34,6 @@ namespace UnityEngine
         Vector3? movePos, setCenterOfMass, setInertia;
         int cachedVersion = -1;
         Vector3 cachedCenter, cachedInertia;
-
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public Vector3 centerOfMass { get { Measure(); return setCenterOfMass ?? cachedCenter; } set => setCenterOfMass = value; }
         public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
@@ -351,8 +341,8 @@ namespace UnityEngine
             if (!self || !other) return;
             GameObject go = self.gameObject;
             Rigidbody rb = self.attachedRigidbody;
-            go.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
-            if (rb && rb.gameObject != go && rb.gameObject) rb.gameObject.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage(message, other);
+            if (rb && rb.gameObject != go && rb.gameObject) rb.gameObject.SendMessage(message, other);
         }
 
         static bool InMask(Collider c, int mask) => c && (mask & (1 << c.gameObject.layer)) != 0;

@@ -7,17 +7,13 @@ namespace UnityEngine
     public static class Time
     {
         internal const float frameLength = 1f / 60f;
-        internal static double timeDouble, fixedTimeDouble, unscaledTimeDouble;
+        internal static double timeDouble, fixedTimeDouble;
         internal static float frameDelta;
         internal static bool inFixedStep;
         static readonly Stopwatch clock = Stopwatch.StartNew();
 
         public static float time => (float)(inFixedStep ? fixedTimeDouble : timeDouble);
-        public static float fixedTime => (float)fixedTimeDouble;
-        public static float unscaledTime => (float)unscaledTimeDouble;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime => frameLength;
-        public static float smoothDeltaTime => frameDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
@@ -25,7 +21,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            timeDouble = fixedTimeDouble = unscaledTimeDouble = 0;
+            timeDouble = fixedTimeDouble = 0;
             frameDelta = 0;
             inFixedStep = false;
             fixedDeltaTime = 0.02f;

@@ -18,8 +18,7 @@ public static class GamePrefabs
 	static EnemyBirth[] enemyBirths;
 	static BoxCollider grid;
 	static DesignCursor cursor;
-	static Transform plantGrid, explode, smallExplode, super, heal;
-	static GameObject smallHit;
+	static Transform plantGrid, explode, super, heal;
 	static ExplodeEffect bulletExplode, meleeHit;
 	static IslandIcon island;
 	static Material[] hpMats;
@@ -39,13 +38,11 @@ public static class GamePrefabs
 		quad = new Mesh { name = "quad", vertices = new[] { new Vector3(-0.5f, 0, -0.5f), new Vector3(-0.5f, 0, 0.5f), new Vector3(0.5f, 0, 0.5f), new Vector3(0.5f, 0, -0.5f) },
 			uv = new[] { Vector2.zero, Vector2.up, Vector2.one, Vector2.right }, triangles = new[] { 0, 1, 2, 2, 3, 0 } };
 
-		explode = Fx(root, "Explode", orange).transform;
-		smallExplode = Fx(root, "SmallExplode", orange).transform;
-		super = Fx(root, "Super", Color.yellow).transform;
-		heal = Fx(root, "Heal", Color.green).transform;
-		smallHit = Fx(root, "SmallHit", Color.white).gameObject;
-		bulletExplode = Effect("BulletExplode", orange);
-		meleeHit = Effect("MeleeHit", Color.white);
+		explode = Fx(root, "Explode").transform;
+		super = Fx(root, "Super").transform;
+		heal = Fx(root, "Heal").transform;
+		bulletExplode = Effect("BulletExplode");
+		meleeHit = Effect("MeleeHit");
 
 		var dead = Model(root, "DeadBlock", Vector3.zero, Vector3.one, brown);
 		dead.layer = LayerMask.NameToLayer("Ignore Raycast");
@@ -61,7 +58,6 @@ public static class GamePrefabs
 		ship.shipPhysx = ship.gameObject.AddComponent<AirShipPhysX>();
 		ship.massCenterTrans = Go("massCenter", ship.transform).transform;
 		terrain = Hull<Terrain>("Terrain", "Terrain", true, green, brown, deadBody);
-		terrain.chunk.boolStatic = true;
 
 		var core = Part<CoreDevice>("Core", "coredevice", 100, sky, "The heart of the ship: lose it and the ship is lost.");
 		core.boolCanRot = false;
@@ -87,9 +83,8 @@ public static class GamePrefabs
 		mine.indicator.SetActive(false);
 		var magnet = Shot<MagnetBullet>("MagnetBullet", sky);
 		magnet.lineRender = Go("line", magnet.transform).AddComponent<LineRenderer>();
-		magnet.lineRender.enabled = false;
 		var disturb = Shot<DisturbBullet>("DisturbBullet", Color.magenta);
-		disturb.attachEffect = Fx(disturb.transform, "attach", Color.magenta).gameObject;
+		disturb.attachEffect = Fx(disturb.transform, "attach").gameObject;
 		disturb.attachEffect.SetActive(false);
 		var magnetGun = Gun<MagnetGun>("MagnetGun", "magnetgun", sky, "Hooks an enemy and drags it along.", magnet, 20, 0, 10, 2, -10, -5);
 		var robot = Gun<RobotDevice>("RobotDevice", "robotdevice", Color.magenta, "Sends a robot that jams an enemy device.", disturb, 15, 0, 8, 2, -10, -5, Dev);
@@ -130,7 +125,7 @@ public static class GamePrefabs
 		grid = Go("Grid", root, "Grid").AddComponent<BoxCollider>();
 		grid.isTrigger = true; // the designer's ray meets it; it adds no mass to the ship it lies on
 		grid.size = new Vector3(4096, 1, 4096);
-		Model(grid.transform, "mesh", new Vector3(0.5f, 0.51f, 0.5f), new Vector3(16, 1, 16), grey, quad).renderer.enabled = false;
+		Model(grid.transform, "mesh", new Vector3(0.5f, 0.51f, 0.5f), new Vector3(16, 1, 16), grey, quad);
 		cursor = Go("Cursor", root).AddComponent<DesignCursor>();
 		Model(cursor.transform, "marker", new Vector3(0, 0.01f, 0), Vector3.one, Color.white, quad);
 		plantGrid = Model(root, "PlantGrid", Vector3.zero, Vector3.one, Color.green, quad).transform;
@@ -143,7 +138,7 @@ public static class GamePrefabs
 		army.percentSprite = hp.transform;
 		army.hpBar = hp.renderer;
 		army.nameLabel = Text(army.transform, new Vector3(0, 5, 0));
-		army.glowPrefab = Fx(root, "Glow", Color.yellow).transform;
+		army.glowPrefab = Fx(root, "Glow").transform;
 		island = Go("Island", root).AddComponent<IslandIcon>();
 		var islandBody = Model(island.transform, "body", Vector3.zero, new Vector3(8, 1, 8), green);
 		islandBody.layer = LayerMask.NameToLayer("Terrain"); // a dragged army looks for islands on the terrain layer
@@ -166,15 +161,15 @@ public static class GamePrefabs
 			foreach (var c in r.GetComponentsInChildren<TutorialPlayMode>(true)) c.toUnlockDevices = unlocks;
 			foreach (var c in r.GetComponentsInChildren<BattlePrefab>(true))
 			{
-				c.explodePrefab = explode; c.smallExplodePrefab = smallExplode; c.superPrefab = super; c.healPrefab = heal; c.smallHit = smallHit;
+				c.explodePrefab = explode; c.superPrefab = super; c.healPrefab = heal;
 				// the data tables' values for hits and shakes
 				c.cubeHitDamage = 20; c.shakeRate = 1; c.shakeSpring = 300; c.shakeDamping = 0.1f; c.damageTimeLen = 0.2f; c.shakeTimeLen = 0.5f;
 			}
 			foreach (var c in r.GetComponentsInChildren<BaseDesign>(true))
 			{
 				c.gridPrefab = grid; c.cursorPrefab = cursor; c.plantGridPrefab = plantGrid;
-				c.removeToolPrefab = removeTool; c.addToolPrefab = (AddBlockTool)parts[0]; c.corePrefab = (CoreDevice)parts[1];
-				c.playerBirths = playerBirths; c.enemyBirths = enemyBirths;
+				c.removeToolPrefab = removeTool; c.addToolPrefab = (AddBlockTool)parts[0];
+				c.playerBirths = playerBirths;
 			}
 			foreach (var c in r.GetComponentsInChildren<IslandWorldPanel>(true))
 			{
@@ -204,20 +199,12 @@ public static class GamePrefabs
 		return go;
 	}
 
-	static ParticleSystem Fx(Transform parent, string name, Color c, bool playOnAwake = true)
-	{
-		var ps = Go(name, parent).AddComponent<ParticleSystem>();
-		ps.startColor = c;
-		ps.loop = false;
-		ps.duration = ps.startLifetime = 1;
-		ps.playOnAwake = playOnAwake;
-		return ps;
-	}
+	static ParticleSystem Fx(Transform parent, string name) => Go(name, parent).AddComponent<ParticleSystem>();
 
-	static ExplodeEffect Effect(string name, Color c)
+	static ExplodeEffect Effect(string name)
 	{
 		var e = Go(name, root).AddComponent<ExplodeEffect>();
-		Fx(e.transform, "particles", c, false);
+		Fx(e.transform, "particles");
 		return e;
 	}
 
@@ -316,7 +303,6 @@ public static class GamePrefabs
 		var range = Trigger<BoxCollider>(m.transform, "range");
 		range.transform.localPosition = new Vector3(0, 0.5f, 1);
 		range.size = new Vector3(2, 1, 1.5f);
-		m.rangeCube = range.transform;
 		m.hitEffectPrefab = meleeHit;
 		m.attack = attack;
 		m.attackElapse = elapse;
@@ -338,7 +324,7 @@ public static class GamePrefabs
 		b.normalEffect = Model(go.transform, "normal", Vector3.zero, Vector3.one * 0.3f, c);
 		b.superEffect = Model(go.transform, "super", Vector3.zero, Vector3.one * 0.5f, Color.yellow);
 		b.superEffect.SetActive(false);
-		b.shareEffect = Fx(go.transform, "trail", c).gameObject;
+		b.shareEffect = Fx(go.transform, "trail").gameObject;
 		return b;
 	}
 

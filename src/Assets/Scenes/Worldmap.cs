@@ -133,7 +133,6 @@ public static class Worldmap
 		var toolBox = Panel<ToolBoxUI>(ui, "ToolBox");
 		toolBox.rotSlider.MaxValue = 3;
 		var terrainEdit = Panel<TerrainEdit>(ui);
-		terrainEdit.mapParams = mapParams;
 		Button(terrainEdit.transform, "levelEditButton", () => LevelEdit.Instance.Open());
 		var attr = Item<dfPanel, dfRichTextLabel>(prefabs, "AttrEdit", "Label");
 		Control<dfTextbox>(attr.transform, "box");

@@ -1,7 +1,5 @@
 public enum AxisDirection {
-	up,
-	down,
-	left,
+	left = 2,
 	right,
 	front,
 	back

@@ -83,13 +83,6 @@ public class BE {
         return this;
     }
 
-    // a copy of another tree's content (value and children) as a child named name
-    public BE A(string name, BE tree) {
-        var n = focus.Add(tree.root.Clone());
-        n.name = name;
-        return this;
-    }
-
     public BE AddForiegnNode(Node node) {
         focus.Add(node.Clone());
         return this;
