@@ -64,9 +64,10 @@ public class ShipDesignerTests
         Play.Do("click /UIRoot/PopPanel/okButton", "click " + Files + "addButton", "submit /UIRoot/NamePanel/textBox spare", "key Escape", "wait 0.5");
         Assert.Equal(new[] { "enemy/scout.bytes", "enemy/spare.bytes" }, CommonUtility.RemoteFileList("enemy").OrderBy(s => s));
 
-        Play.Do("click " + List + "scout", "wait 0.1");
+        Play.Do("dblclick " + List + "scout", "wait 0.1"); // a double click opens the ship in the designer
+        Assert.True(BaseDesign.Instance.IsOpen);
         Assert.Equal(2, Cell(0, 1).device);
-        Play.Do("click " + Files + "delButton", "wait 0.1");
+        Play.Do("key Escape", "click " + List + "scout", "click " + Files + "delButton", "wait 0.1");
         Assert.False(CommonUtility.RemoteFileExist("enemy/scout.bytes"));
         Assert.False(Play.Visible(List + "scout"));
         Assert.True(Play.Visible(List + "spare"));

@@ -19,7 +19,7 @@ public class MainMenu : TweenPanel, EscapeHandler {
         tutorialButton.Click += delegate { TutorialPlayMode.Instance.Open(null); Close(); };
         worldMapButton.Click += delegate { IslandWorldPanel.Instance.Open(); Close(); };
         mapEditorButton.Click += delegate { MapModeSelector.Instance.Show(); Close(); };
-        enemyButton.Click += delegate { ShipEditor.Instance.boolEnemy = true; ShipEditor.Instance.Open(); Close(); };
+        enemyButton.Click += delegate { ShipEditor.Instance.boolEnemy = true; ShipEditor.Instance.onDBClick = ShipEditor.Instance.OnEdit; ShipEditor.Instance.Open(); Close(); };
         singleButton.Click += delegate { PlayModeSelector.Instance.Show(); Close(); };
         multiButton.Click += delegate { Close(); ServerListPanel.Instance.Open(); };
         settingButton.Click += delegate { SettingPanel.Instance.Open(); };
