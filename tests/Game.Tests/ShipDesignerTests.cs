@@ -71,6 +71,13 @@ public class ShipDesignerTests
         Assert.False(CommonUtility.RemoteFileExist("enemy/scout.bytes"));
         Assert.False(Play.Visible(List + "scout"));
         Assert.True(Play.Visible(List + "spare"));
+
+        // the last ship looked at is left alone by a design outside the ship editor (the tutorial's)
+        var spare = CommonUtility.ReadCloudFile("enemy/spare.bytes");
+        Play.Do("click " + List + "spare", "key Escape", "click /UIRoot/MainMenu/tutorialButton", "wait 0.5", "click " + Parts + "Cannon");
+        Play.Do(Play.At(TutorialPlayMode.Instance.mainShip.trans.TransformPoint(new Vector3(0, -0.5f, 1))), "press 0", "unpress 0", "wait 6");
+        Assert.Equal(2, TutorialPlayMode.Instance.mainShip.chunk.GetData(8, 9).device);
+        Assert.Equal(spare, CommonUtility.ReadCloudFile("enemy/spare.bytes"));
     }
 
     [Fact]

@@ -109,6 +109,7 @@ public class ShipEditor : FileEditorPanel, EscapeHandler
 
     public void OnChangeDataInEditor()
     {
+        if (BaseDesign.Instance.vehicle != focusShip) return;
         saveTask.boolDirty = true;
     }
 
