@@ -101,7 +101,7 @@ public class MenuTests
             Play.Do("click /UIRoot/HomeMenu/headButton", "key Escape"); // nothing painted: nothing sent
             Play.Do("click /UIRoot/HomeMenu/headButton",
                 "down /UIRoot/AvatarPanel/palette", "up /UIRoot/AvatarPanel/palette", // the middle of the palette: blue
-                "down /UIRoot/AvatarPanel/bigSprite", "wait 0.1", "up /UIRoot/AvatarPanel/bigSprite", "key Escape");
+                "down /UIRoot/AvatarPanel/bigSprite", "wait 0.1", "up /UIRoot/AvatarPanel/bigSprite", "wait 6", "key Escape"); // past a timed save
             string file = Path.Combine(Play.Dir, "data", "Avatar.png");
             var saved = new Texture2D(2, 2);
             saved.LoadImage(File.ReadAllBytes(file));

@@ -6,7 +6,9 @@ public class AutoSaver : MonoBehaviour {
 
 	public class Task {
 		System.Action save;
-		public bool boolDirty;
+		bool dirty, unsaved;
+		// marked by the owner, cleared by its ForceSave; the timed save keeps it
+		public bool boolDirty { get { return dirty; } set { dirty = unsaved = value; } }
 
 		public Task(System.Action save) {
 			this.save = save;
@@ -14,6 +16,13 @@ public class AutoSaver : MonoBehaviour {
 
 		public void ForceSave() {
 			boolDirty = false;
+			save();
+		}
+
+		public void TimedSave() {
+			if(!unsaved)
+				return;
+			unsaved = false;
 			save();
 		}
 	}
@@ -42,7 +51,7 @@ public class AutoSaver : MonoBehaviour {
 		timer = 0;
 		foreach(Task t in tasks) {
 			if(t.boolDirty)
-				t.ForceSave();
+				t.TimedSave();
 		}
 	}
 }
