@@ -66,6 +66,7 @@ namespace UnityEngine
 
             RunStarts();
             foreach (var mb in behaviours.ToArray()) if (Ready(mb)) mb.CallScript(mb.Methods.Update);
+            RunStarts(); // as Unity, scripts made in Update start before the coroutines can call into them
             RunCoroutines(Coroutine.Phase.Frame);
             RunStarts();
             foreach (var mb in behaviours.ToArray()) if (Ready(mb)) mb.CallScript(mb.Methods.LateUpdate);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -72,6 +74,25 @@ public class TutorialTests
         Play.Do("click /UIRoot/PopPanel/okButton", "wait 0.1");
         Assert.True(Play.Visible("/UIRoot/MainMenu/tutorialButton"));
         Assert.False(Play.Visible("/UIRoot/TutorialPlayMode") || BaseDesign.Instance.IsOpen);
+    }
+
+    // a weapon placed on the frame of the ship's NetUpdate, which fires it at once, has started before (no error logged)
+    [Fact]
+    public void AWeaponPlacedAsTheShipFiresHasStarted()
+    {
+        Open();
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            Play.Do("click " + Parts + "Cannon", Aim(0, 1), "wait 1.5");
+            for (int f = Me.NetFrame; Me.NetFrame == f; ) Play.Do("wait 0");
+            Play.Do("press 0", "wait 0.05", "unpress 0"); // the sixth frame: the next NetUpdate
+        }
+        finally { Console.SetOut(console); }
+        Assert.Equal(2, Me.chunk.GetData(8, 9).device);
+        Assert.DoesNotContain("[Error]", log.ToString());
     }
 
     // Cleared fights unlock the next device; a lost ship comes back as the default one and the fight is retried;
