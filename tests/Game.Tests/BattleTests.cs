@@ -106,6 +106,7 @@ public class BattleTests
         Assert.Equal("Wave 2   Enemies left: 1", Label(label));
         Assert.True(RunUntil(() => !Play.Visible("/UIRoot/ShipBattlePlayMode"), 30));
         Assert.Empty(BattleManager.Instance.ships);
+        Assert.True(Play.Visible("/UIRoot/SPMenu/shipBattleButton")); // won: back to the modes
     }
 
     [Fact]
@@ -138,6 +139,7 @@ public class BattleTests
         Assert.True(RunUntil(() => !Play.Visible("/UIRoot/TowerDefencePlayMode"), 30));
         Assert.False(core);
         Assert.Empty(ships);
+        Assert.True(Play.Visible("/UIRoot/SPMenu/towerDefenceButton")); // lost: back to the modes
     }
 
     [Fact]

@@ -119,10 +119,12 @@ public class AutoPlayMode : PlayMode
         if (team == 0)
         {
             label.Text = Translator.Instance.Translate("yourshiplose");
+            Lose();
         }
         else
         {
             label.Text = Translator.Instance.Translate("yourshipwin");
+            Win();
         }
     }
 

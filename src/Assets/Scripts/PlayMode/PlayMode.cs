@@ -102,6 +102,7 @@ public class PlayMode : MonoBehaviour,EscapeHandler {
 		Time.timeScale =1;
 		Time.fixedDeltaTime = fixedDeltaTime;
 		Close();
+		TouchManager.Escape();
 	}
 	protected virtual void Close()
 	{
