@@ -163,6 +163,15 @@ public class BattleTests
         Assert.True(ships.All(s => s.GetComponent<EnemyAI>()));
         Assert.True(RunUntil(() => Label(label) == "Your ships won!", 30));
         Assert.False(ships[0].boolDead);
+        Assert.True(RunUntil(() => Play.Visible("/UIRoot/SPMenu/autoFightButton"), 5)); // won: back to the modes
+
+        // in the next fight Escape asks, and OK clears the fight
+        Play.Do("click /UIRoot/SPMenu/autoFightButton", "dblclick /UIRoot/ItemListPanel(Clone)/scrollPanel/Duel", "wait 0.1",
+            "dblclick /UIRoot/ItemListPanel(Clone)/scrollPanel/gun", "click /UIRoot/ItemListPanel(Clone)/scrollPanel/mine", "click /UIRoot/ShipEditor/fightButton", "key Escape");
+        Assert.Equal("Quit to the main menu?", Label("/UIRoot/PopPanel/label"));
+        Play.Do("click /UIRoot/PopPanel/okButton");
+        Assert.Empty(ships);
+        Assert.True(Play.Visible("/UIRoot/SPMenu/autoFightButton"));
     }
 
     [Fact]

@@ -156,6 +156,7 @@ public class AutoPlayMode : PlayMode
         {
             TouchManager.PopEscapse();
             TouchManager.PopEscapse();
+            TouchManager.focusUI = this;
             ActionModeManager.Instance.mode = ActionModeType.combat;
             GameUI.Instance.Open();
         };
