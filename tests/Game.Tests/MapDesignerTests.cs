@@ -120,6 +120,9 @@ public class MapDesignerTests
         Assert.True(CommonUtility.RemoteFileExist("spmap/ShipBattle/isle.bytes")); // the auto saver's
         Play.Do("key Escape");
         Assert.False(Play.Visible("/UIRoot/TerrainEdit/LevelEdit"));
+        Play.Do("click " + Actions + "addButton");
+        NewMap("fort"); // the next map doesn't show the last one's level panel
+        Assert.False(Play.Visible("/UIRoot/TerrainEdit/LevelEdit"));
 
         GameLoop.Reset();
         GameLoop.Start(typeof(OpenningUI).Assembly);

@@ -69,6 +69,7 @@ public class MapEditor : FileEditorPanel, EscapeHandler
             CommonUtility.RemoteFileWrite(file, CommonUtility.Compress(be.SaveBytes()));
         };
         BaseDesign.Instance.designPoints = 0;
+        LevelEdit.Instance.Close();
         TerrainEdit.Instance.Open();
     }
 
