@@ -119,10 +119,12 @@ public class AutoPlayMode : PlayMode
         if (team == 0)
         {
             label.Text = Translator.Instance.Translate("yourshiplose");
+            Lose();
         }
         else
         {
             label.Text = Translator.Instance.Translate("yourshipwin");
+            Win();
         }
     }
 
@@ -154,6 +156,7 @@ public class AutoPlayMode : PlayMode
         {
             TouchManager.PopEscapse();
             TouchManager.PopEscapse();
+            TouchManager.focusUI = this;
             ActionModeManager.Instance.mode = ActionModeType.combat;
             GameUI.Instance.Open();
         };
