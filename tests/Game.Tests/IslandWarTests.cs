@@ -112,8 +112,8 @@ public class IslandWarTests
             Assert.Equal(new[] { "alice", "bob" }, LeaderBoard.Instance.scrollPanel.GetComponentsInChildren<dfLabel>().Where(l => l.name == "name").Select(l => l.Text));
             Play.Do("key Escape", "wait 1");
             Play.Do(Play.At(W.Icon(0, 0).transform.position), "press 0", "unpress 0");
-            W.Until(() => Play.Visible("/UIRoot/IslandWorldPanel/surrenderButton"));
-            Play.Do("click /UIRoot/IslandWorldPanel/surrenderButton", "click /UIRoot/PopPanel/okButton");
+            W.Until(() => Play.Visible("/UIRoot/IslandWorldPanel/focusIcon/surrenderButton"));
+            Play.Do("click /UIRoot/IslandWorldPanel/focusIcon/surrenderButton", "click /UIRoot/PopPanel/okButton");
             W.Until(() => Account.Instance.kingID == bob.id);
             Play.Do("click /UIRoot/IslandWorldPanel/kingdomButton");
             W.Until(() => KingdomPanel.Instance.scrollPanel.transform.childCount == 2);

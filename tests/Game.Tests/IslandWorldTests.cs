@@ -116,7 +116,7 @@ public class IslandWorldTests
     static void Edit(int x, int z)
     {
         ClickIsland(x, z);
-        Play.Do("click /UIRoot/IslandWorldPanel/editButton");
+        Play.Do("click /UIRoot/IslandWorldPanel/focusIcon/editButton");
         Until(() => TerrainEdit.Instance.IsOpen);
         Play.Do("wait 1");
     }
@@ -162,6 +162,7 @@ public class IslandWorldTests
         Assert.Equal("alice", ui.itemListPanel.GetComponentsInChildren<dfLabel>().First(l => l.name == "name").Text);
         Play.Do("mouse 5 5", "press 0", "unpress 0");
         Assert.False(ui.IsOpen);
+        Assert.False(IslandWorldPanel.Instance.editButton.IsVisible); // no island focused, no island buttons
         var anchor = IslandAnchor.Instance.transform;
         Vector3 from = anchor.position, zoom = IslandAnchor.Instance.camPos.localPosition;
         Play.Do("mouse 600 300", "press 0", "mouse 700 300", "unpress 0", "hold LeftControl", "mouse 700 290", "release LeftControl");
@@ -197,12 +198,13 @@ public class IslandWorldTests
         Play.Do("click /UIRoot/BaseDesign/devicePanel/designerUI/panel/AddBlockTool", Play.At(new Vector3(0.5f, 3, 0.5f)), "press 0", "unpress 0", "press 1", "unpress 1");
         Assert.Equal(before + 1, Heights());
         Back();
+        Assert.False(IslandWorldPanel.Instance.editButton.IsVisible);
         Edit(1, 0);
         Assert.Equal(before + 1, Heights());
         // surrendered to carol's kingdom, alice's island is no king's city: 1800 points
         Back();
         ClickIsland(0, 0);
-        Play.Do("click /UIRoot/IslandWorldPanel/surrenderButton", "click /UIRoot/PopPanel/okButton");
+        Play.Do("click /UIRoot/IslandWorldPanel/focusIcon/surrenderButton", "click /UIRoot/PopPanel/okButton");
         Until(() => Account.Instance.kingID == carol.id);
         Edit(1, 0);
         Assert.Equal(1800, BaseDesign.Instance.designPoints);
@@ -237,7 +239,7 @@ public class IslandWorldTests
         Until(() => TalkPanel.Instance.history.Text.EndsWith("carol:hello"));
 
         ClickIsland(0, 0);
-        Play.Do("click /UIRoot/IslandWorldPanel/talkButton", "submit /UIRoot/TextPanel/textBox see you");
+        Play.Do("click /UIRoot/IslandWorldPanel/focusIcon/talkButton", "submit /UIRoot/TextPanel/textBox see you");
         var mail = carol.Next("mail").GetSon(0);
         int from = 0;
         mail.ReadSon("from", ref from);

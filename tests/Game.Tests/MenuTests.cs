@@ -48,7 +48,7 @@ public class MenuTests
         finally { Environment.SetEnvironmentVariable("STEAM_STANDIN_LANGUAGE", null); }
         Assert.Equal(Translator.Lang.cn, Translator.Instance.language);
         Assert.Equal("li", ((dfLabel)Play.Control("/UIRoot/HomeMenu/nickNameLabel")).Text);
-        Assert.Equal("向这个岛屿的王国投降 -5[sprite UI_main_oil]", Play.Control("/UIRoot/IslandWorldPanel/surrenderButton").Tooltip);
+        Assert.Equal("向这个岛屿的王国投降 -5[sprite UI_main_oil]", Play.Control("/UIRoot/IslandWorldPanel/focusIcon/surrenderButton").Tooltip);
         Assert.Equal("石油 +10/Day", Play.Control("/UIRoot/IslandWorldPanel/battery").Tooltip);
         Assert.Equal("背叛你的王国 -10[sprite UI_main_oil]", Play.Control("/UIRoot/KingdomPanel/betrayButton").Tooltip);
         Assert.Equal("选择地图", Translator.Instance.Translate("selectmap"));

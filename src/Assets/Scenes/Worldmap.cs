@@ -101,6 +101,8 @@ public static class Worldmap
 		world.batteryLabel.transform.parent = Control<dfPanel>(world.transform, "battery").transform;
 		world.batteryLabel.transform.parent.GetComponent<dfControl>().Tooltip = "@batterytip"; // Translator words the @keys
 		world.surrenderButton.Tooltip = "@surrendertip";
+		foreach (var b in new[] { world.surrenderButton, world.talkButton, world.editButton })
+			b.transform.parent = world.focusIcon.transform; // they belong to the focused island, as focusIcon does
 		Hide(world.newMailIcon, world.focusIcon, world.surrenderButton, world.talkButton, world.editButton);
 		Panel<IslandUI>(ui).islandPlayerItemPrefab = Item<dfPanel, dfLabel>(prefabs, "IslandPlayerItem", "name", "avatar");
 		Panel<ArmyUI>(ui);
