@@ -255,6 +255,11 @@ public class IslandWorldTests
         Play.Do("click /UIRoot/MailPanel/scrollPanel/MailButton(Clone)", "submit /UIRoot/TextPanel/textBox thanks");
         carol.Next("mail").GetSon(0).Read(out text);
         Assert.Equal("thanks", text);
+        // a mail after the list was opened (sorted newest first): the newest forty are kept, n2..n41
+        carol.Send(BE.New("talkto", "n41").A("to", from));
+        Until(() => Last(file) == "n41");
+        BE.Load(file).GetSon(0).Read(out text);
+        Assert.Equal("n2", text);
     }
 
     [Fact]

@@ -67,6 +67,7 @@ public class MailPanel : Panel, EscapeHandler
     public void Save()
     {
         BE be = BE.New("mails");
+        mails.Sort((x, y) => x.time.CompareTo(y.time)); // Open sorts the list newest first: the tail kept must be the newest
         int itemNum = 40;
         int start = 0;
         if (mails.Count > itemNum)
