@@ -90,6 +90,7 @@ public class IslandWarTests
             Assert.Equal(Translator.Instance.Translate("yourshipwin"), IslandPlayMode.Instance.label.Text);
             Play.Do("click /UIRoot/PopPanel/okButton");
             W.Until(() => Mine(W.Icon(0, 0)) && Play.Visible("/UIRoot/IslandWorldPanel/newMailIcon"));
+            Assert.True(Camera.main.transform.forward.z > 0.7f); // the world map sees from its own direction, not the steered ship's
             int winner = -1;
             bob.Next("mail").GetSon(0).ReadSon("winner", ref winner);
             Assert.Equal(0, winner);

@@ -7,7 +7,9 @@ public class ShipCamera : MonoBehaviour {
 
 	public static ShipCamera Instance { get; private set; }
 	public Camera cam;
-	public Transform target;
+	Transform mTarget;
+	// a screen that takes the camera sees from its own direction; a ship's control turns it after
+	public Transform target { get { return mTarget; } set { mTarget = value; yaw = value.rotation.eulerAngles.y; } }
 	public float yaw;
 	public float pitch = 45f;
 	public float distance = 20f;
