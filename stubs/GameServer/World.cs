@@ -323,9 +323,11 @@ class World
         string nick = null;
         be.Read(out nick);
         be.ReadSon("nickname", ref nick);
-        if (nick != "" && !ValidName(nick)) { Pop(c, "invalidname"); return; } // "": no Steam name yet, editNickname gives it
+        if (nick != "" && string.IsNullOrWhiteSpace(nick)) { Pop(c, "invalidname"); return; } // "": no Steam name yet, editNickname gives it; Steam sets no length
         int id = SteamAccount(nick);
         Player p;
+        // the register panel, on a connection that has a player: a name another player holds stays theirs, as editNickname says
+        if (c.player != null && players.Values.Any(o => o != c.player && (o.id == id || o.nickname == nick.Trim()))) { Pop(c, "nicknameexists"); return; }
         if (!players.TryGetValue(id, out p))
         {
             p = new Player { id = id, king = id, nickname = nick.Trim() };

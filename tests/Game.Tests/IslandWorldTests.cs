@@ -133,12 +133,21 @@ public class IslandWorldTests
     public void AccountRegistersTheSteamNameAndGetsItsPlayerAndBank()
     {
         Server();
-        Play.Start("alice");
+        new Peer("carol");
+        Play.Start("Fifteen_letters"); // Steam sets no length on the name
         Until(() => Account.Instance.diamondNum == 50);
         Assert.Equal(1000, Account.Instance.goldNum);
         Assert.Equal(1200, Account.Instance.shipCapacity);
-        Assert.Equal("alice", IslandPlayerManager.Instance.Get(Account.Instance.playerID).nickname);
+        Assert.Equal("Fifteen_letters", IslandPlayerManager.Instance.Get(Account.Instance.playerID).nickname);
         Assert.Equal(Account.Instance.playerID, Account.Instance.kingID);
+        // the register panel with another player's name: refused, and the account stays this player's
+        int id = Account.Instance.playerID;
+        Play.Do("click /UIRoot/HomeMenu/userNameButton", "click /UIRoot/LoginWindow/registerButton", "set /UIRoot/RegisterPanel/email/box Text f@mail.com",
+            "set /UIRoot/RegisterPanel/nickName/box Text carol", "set /UIRoot/RegisterPanel/pw/box Text secret1", "set /UIRoot/RegisterPanel/pw2/box Text secret1",
+            "click /UIRoot/RegisterPanel/registerButton");
+        Until(() => PopPanel.instance.IsOpen);
+        Assert.Equal(Translator.Instance.Translate("nicknameexists"), PopPanel.instance.label.Text);
+        Assert.Equal(id, Account.Instance.playerID);
     }
 
     [Fact]
