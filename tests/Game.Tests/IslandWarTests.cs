@@ -90,6 +90,7 @@ public class IslandWarTests
             Assert.Equal(Translator.Instance.Translate("yourshipwin"), IslandPlayMode.Instance.label.Text);
             Play.Do("click /UIRoot/PopPanel/okButton");
             W.Until(() => Mine(W.Icon(0, 0)) && Play.Visible("/UIRoot/IslandWorldPanel/newMailIcon"));
+            Assert.True(Camera.main.transform.forward.z > 0.7f); // the world map sees from its own direction, not the steered ship's
             int winner = -1;
             bob.Next("mail").GetSon(0).ReadSon("winner", ref winner);
             Assert.Equal(0, winner);
@@ -112,8 +113,8 @@ public class IslandWarTests
             Assert.Equal(new[] { "alice", "bob" }, LeaderBoard.Instance.scrollPanel.GetComponentsInChildren<dfLabel>().Where(l => l.name == "name").Select(l => l.Text));
             Play.Do("key Escape", "wait 1");
             Play.Do(Play.At(W.Icon(0, 0).transform.position), "press 0", "unpress 0");
-            W.Until(() => Play.Visible("/UIRoot/IslandWorldPanel/surrenderButton"));
-            Play.Do("click /UIRoot/IslandWorldPanel/surrenderButton", "click /UIRoot/PopPanel/okButton");
+            W.Until(() => Play.Visible("/UIRoot/IslandWorldPanel/focusIcon/surrenderButton"));
+            Play.Do("click /UIRoot/IslandWorldPanel/focusIcon/surrenderButton", "click /UIRoot/PopPanel/okButton");
             W.Until(() => Account.Instance.kingID == bob.id);
             Play.Do("click /UIRoot/IslandWorldPanel/kingdomButton");
             W.Until(() => KingdomPanel.Instance.scrollPanel.transform.childCount == 2);
