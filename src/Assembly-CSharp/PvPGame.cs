@@ -88,7 +88,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         RefreshRemotePeers();
         Instance.BroadCast(BE.New("GetPlayerList"));
         TouchManager.focusUI = this;
-        TalkPanel.Instance.OnInput += OnInputWord;
+        TalkPanel.Instance.OnInput = OnInputWord;
     }
 
     void OnInputWord(string msg)

@@ -154,7 +154,8 @@ public class PvPTests : IDisposable
 
         bob.Do("unpress 0", "key Return", "submit /UIRoot/TalkPanel/box hi all", "key Return");
         Play.Do("wait 0.1");
-        Assert.Contains("[color red]bob:[/color]hi all", ((dfLabel)Play.Control("/UIRoot/TalkPanel/history")).Text);
+        Play.Do("key Return", "submit /UIRoot/TalkPanel/box hi bob");
+        Assert.EndsWith("[color red]bob:[/color]hi all\n[color blue]alice:[/color]hi bob", ((dfLabel)Play.Control("/UIRoot/TalkPanel/history")).Text);
         Play.Do("key Tab");
         Assert.True(Play.Visible("/UIRoot/TeamPanel"));
         Play.Do("key Tab");
