@@ -185,7 +185,9 @@ public class PvPTests : IDisposable
         Assert.Equal(1, me.die);
         Assert.Equal(1, me.team);
         Assert.True(Play.Visible("/UIRoot/ShipEditor"));
-        Assert.Contains("RedPlayerInfor(Clone)/name \"alice\"", bob.Do("wait 0.1", "show"));
+        seen = bob.Do("wait 0.1", "show");
+        Assert.Contains("RedPlayerInfor(Clone)/name \"alice\"", seen);
+        Assert.Equal(2, seen.Split("ChangeTeam").Length); // one click, one change
     }
 
     [Fact]

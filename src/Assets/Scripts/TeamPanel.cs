@@ -25,6 +25,10 @@ public class TeamPanel : Panel {
     {
         base.Open();
         Screen.lockCursor = false;
+    }
+
+    void Start()
+    {
         for (int i = 0; i < 2; ++i)
         {
             byte team = (byte)i;
