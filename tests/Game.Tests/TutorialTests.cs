@@ -109,6 +109,7 @@ public class TutorialTests
         clear();
         Assert.Contains("Autogun", BaseDesign.Instance.designerUI.panel.GetComponentsInChildren<PartsButton>().Select(b => b.name));
         fight();
+        Assert.Equal("Use the auto turret to shoot down torpedoes!", ((dfLabel)Play.Control(T + "guid_tips")).Text);
         clear();
 
         // the combine lesson: the ship is down to its core; a 2×2 of cannons next to it makes one big cannon
