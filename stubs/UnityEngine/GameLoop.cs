@@ -83,14 +83,16 @@ namespace UnityEngine
             Compact();
         }
 
-        // Steps frames until that much game time has passed (frames still pass while the game is paused).
-        public static void RunFor(float seconds)
+        // Steps frames until that much game time has passed (frames still pass while the game is paused);
+        // after each frame, the time passed so far goes to afterFrame.
+        public static void RunFor(float seconds, Action<double> afterFrame = null)
         {
             double elapsed = 0;
             while (elapsed < seconds - 1e-6)
             {
                 Step();
                 elapsed += Time.timeScale > 0 ? Time.frameDelta : Time.frameLength;
+                afterFrame?.Invoke(elapsed);
             }
         }
 

@@ -110,11 +110,14 @@ public static class Program
             case "scroll": Input.SetAxis("Mouse ScrollWheel", Number(rest)); break;
             case "wait":
             {
-                // the player's frames keep pace with the clock (tests step without it), so answers from the server
-                // or another player come in
-                var until = DateTime.UtcNow.AddSeconds(Number(rest));
-                GameLoop.RunFor(Number(rest));
-                if (realTime && until > DateTime.UtcNow) System.Threading.Thread.Sleep(until - DateTime.UtcNow);
+                // as in the player, each frame comes when its time comes (tests step without the clock), so game time and
+                // the clock move together and answers from the server or another player come in during the wait
+                var start = DateTime.UtcNow;
+                GameLoop.RunFor(Number(rest), elapsed =>
+                {
+                    var due = start.AddSeconds(elapsed);
+                    if (realTime && due > DateTime.UtcNow) System.Threading.Thread.Sleep(due - DateTime.UtcNow);
+                });
                 break;
             }
             case "show": Show(); break;
