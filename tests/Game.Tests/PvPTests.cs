@@ -154,7 +154,8 @@ public class PvPTests : IDisposable
 
         bob.Do("unpress 0", "key Return", "submit /UIRoot/TalkPanel/box hi all", "key Return");
         Play.Do("wait 0.1");
-        Assert.Contains("[color red]bob:[/color]hi all", ((dfLabel)Play.Control("/UIRoot/TalkPanel/history")).Text);
+        Play.Do("key Return", "submit /UIRoot/TalkPanel/box hi bob");
+        Assert.EndsWith("[color red]bob:[/color]hi all\n[color blue]alice:[/color]hi bob", ((dfLabel)Play.Control("/UIRoot/TalkPanel/history")).Text);
         Play.Do("key Tab");
         Assert.True(Play.Visible("/UIRoot/TeamPanel"));
         Play.Do("key Tab");
@@ -184,7 +185,9 @@ public class PvPTests : IDisposable
         Assert.Equal(1, me.die);
         Assert.Equal(1, me.team);
         Assert.True(Play.Visible("/UIRoot/ShipEditor"));
-        Assert.Contains("RedPlayerInfor(Clone)/name \"alice\"", bob.Do("wait 0.1", "show"));
+        seen = bob.Do("wait 0.1", "show");
+        Assert.Contains("RedPlayerInfor(Clone)/name \"alice\"", seen);
+        Assert.Equal(2, seen.Split("ChangeTeam").Length); // one click, one change
     }
 
     [Fact]
