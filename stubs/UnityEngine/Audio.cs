@@ -9,7 +9,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip) { Debug.Log("[audio] would play " + clip.name); }
 
         // As Unity does: a temporary object with its own source, gone when the clip has played.
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)

@@ -30,6 +30,17 @@ public class MenuTests
         }
     }
 
+    // what the game logs while the lines are played
+    static string Logged(params string[] lines)
+    {
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { Play.Do(lines); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     // the next start of the same player, with the same folders
     static void Restart()
     {
@@ -53,6 +64,18 @@ public class MenuTests
         Assert.Equal("背叛你的王国 -10[sprite UI_main_oil]", Play.Control("/UIRoot/KingdomPanel/betrayButton").Tooltip);
         Assert.Equal("选择地图", Translator.Instance.Translate("selectmap"));
         Assert.Equal("forget translate:nosuchkey", Translator.Instance.Translate("nosuchkey"));
+    }
+
+    [Fact]
+    public void MenuButtonsGrowUnderTheMouseAndClickWhenPressed()
+    {
+        Play.Start();
+        var button = Play.Control("/UIRoot/MainMenu/settingButton");
+        Play.Do("enter /UIRoot/MainMenu/settingButton");
+        Assert.Equal(new Vector2(100, 30) * 1.02f, button.Size);
+        Play.Do("leave /UIRoot/MainMenu/settingButton");
+        Assert.Equal(new Vector2(100, 30), button.Size);
+        Assert.Contains("[audio] would play buttonClick", Logged("down /UIRoot/HomeMenu/headButton"));
     }
 
     [Fact]

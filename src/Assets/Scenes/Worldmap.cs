@@ -82,7 +82,9 @@ public static class Worldmap
 		home.userNameButton.Click += delegate { LoginWindow.Instance.Open(); };
 		Button(home.transform, "shopButton", () => ShopPanel.Instance.Open());
 		Button(home.transform, "achievementButton", () => AchievementPanel.Instance.Open());
-		Panel<MainMenu>(ui);
+		var main = Panel<MainMenu>(ui);
+		foreach (var b in home.GetComponentsInChildren<dfButton>(true).Concat(main.GetComponentsInChildren<dfButton>(true)))
+			b.gameObject.AddComponent<AnimButton>();
 		Panel<SettingPanel>(ui).volumeSlider.MaxValue = 1;
 		var avatar = Panel<AvatarPanel>(ui);
 		avatar.palette.Texture = Palette();
