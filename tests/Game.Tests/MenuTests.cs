@@ -79,6 +79,13 @@ public class MenuTests
     }
 
     [Fact]
+    public void VoteButtonOpensTheOfficialGroupInTheSteamOverlay()
+    {
+        Play.Start();
+        Assert.Contains("[Steam overlay] would open OfficialGameGroup", Logged("click /UIRoot/MainMenu/voteButton"));
+    }
+
+    [Fact]
     public void SettingsAreSavedOnCloseAndReadBackAtTheNextStart()
     {
         Play.Start();

@@ -83,6 +83,7 @@ public static class Worldmap
 		Button(home.transform, "shopButton", () => ShopPanel.Instance.Open());
 		Button(home.transform, "achievementButton", () => AchievementPanel.Instance.Open());
 		var main = Panel<MainMenu>(ui);
+		Control<dfButton>(main.transform, "voteButton").gameObject.AddComponent<VoteForUs>();
 		foreach (var b in home.GetComponentsInChildren<dfButton>(true).Concat(main.GetComponentsInChildren<dfButton>(true)))
 			b.gameObject.AddComponent<AnimButton>();
 		Panel<SettingPanel>(ui).volumeSlider.MaxValue = 1;
