@@ -154,5 +154,6 @@ public class PlayerMsgHandler : MonoBehaviour
         be.ReadSon("shipCapacity", ref Account.Instance.shipCapacity);
         be.ReadSon("homeCapacity", ref Account.Instance.homeCapacity);
         Account.Instance.Save();
+        ResourcePanel.Instance.Refresh();
     }
 }

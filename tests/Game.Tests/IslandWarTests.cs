@@ -130,12 +130,15 @@ public class IslandWarTests
         W.Server();
         Play.Start("alice");
         W.Until(() => Account.Instance.goldNum == 1000);
+        var gold = (dfRichTextLabel)Play.Control("/UIRoot/HomeMenu/ResourcePanel/goldLabel"); // the bank, shown with the home menu
+        Assert.True(gold.IsVisible && gold.Text == "1000");
         Play.Do("click /UIRoot/HomeMenu/shopButton");
         W.Until(() => ShopPanel.Instance.scrollPanel.transform.childCount == 4);
         var first = ShopPanel.Instance.scrollPanel.GetComponentInChildren<StoreItem>();
         Assert.Equal(("10", "shop_diamonds_01", "1000", "shop_coins_01"), (first.costLabel.Text, first.costIcon.SpriteName, first.awardLabel.Text, first.awardIcon.SpriteName));
         Play.Do("click /UIRoot/ShopPanel/scrollPanel/StoreItem(Clone)");
         W.Until(() => Account.Instance.goldNum == 2000 && Account.Instance.diamondNum == 40 && Play.Visible("/UIRoot/PopPanel"));
+        Assert.Equal("2000", gold.Text);
         Account.Instance.AddReward(3, 100);
         Account.Instance.goldNum = 0; // what the bank says back is what counts
         W.Until(() => Account.Instance.goldNum == 2100 && Account.Instance.batteryNum == 3);

@@ -165,12 +165,12 @@ public static class Worldmap
 
 		// screens that only other code's calls bring up
 		Panel<ScorePanel>(ui);
-		Panel<ResourcePanel>(ui);
 		Panel<NewDevicePopup>(ui);
 		Panel<RichTextTooltip>(ui).uiCamera = cam;
 		// as saved in the scene: every screen starts hidden until its code opens it
 		Hide(uiRoot.GetComponentsInChildren<Panel>(true));
 		Hide(toolBox);
+		Panel<ResourcePanel>(home.transform); // the bank, part of the home menu: shown with it
 
 		// the UI prefabs the scripts instantiate
 		battlePrefab.itemListPanelPrefab = Panel<ItemListPanel>(prefabs).gameObject;
