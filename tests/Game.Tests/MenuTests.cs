@@ -86,6 +86,20 @@ public class MenuTests
     }
 
     [Fact]
+    public void EscapeClosesThePainterThenTheScreenInFocusThenTheMainMenuAsksAndCancelStays()
+    {
+        Play.Start();
+        Play.Do("click /UIRoot/HomeMenu/headButton", "key Escape");
+        Assert.False(Play.Visible("/UIRoot/AvatarPanel") || Play.Visible("/UIRoot/PopPanel"));
+        Play.Do("click /UIRoot/MainMenu/multiButton", "key Escape");
+        Assert.False(Play.Visible("/UIRoot/ServerListPanel") || Play.Visible("/UIRoot/PopPanel"));
+        Play.Do("key Escape");
+        Assert.Equal(Translator.Instance.Translate("wantquitgame"), ((dfLabel)Play.Control("/UIRoot/PopPanel/label")).Text);
+        Play.Do("click /UIRoot/PopPanel/cancelButton");
+        Assert.True(Play.Visible("/UIRoot/MainMenu") && !Play.Visible("/UIRoot/PopPanel") && !GameLoop.quitRequested);
+    }
+
+    [Fact]
     public void SettingsAreSavedOnCloseAndReadBackAtTheNextStart()
     {
         Play.Start();
