@@ -82,7 +82,10 @@ public static class Worldmap
 		home.userNameButton.Click += delegate { LoginWindow.Instance.Open(); };
 		Button(home.transform, "shopButton", () => ShopPanel.Instance.Open());
 		Button(home.transform, "achievementButton", () => AchievementPanel.Instance.Open());
-		Panel<MainMenu>(ui);
+		var main = Panel<MainMenu>(ui);
+		Control<dfButton>(main.transform, "voteButton").gameObject.AddComponent<VoteForUs>();
+		foreach (var b in home.GetComponentsInChildren<dfButton>(true).Concat(main.GetComponentsInChildren<dfButton>(true)))
+			b.gameObject.AddComponent<AnimButton>();
 		Panel<SettingPanel>(ui).volumeSlider.MaxValue = 1;
 		var avatar = Panel<AvatarPanel>(ui);
 		avatar.palette.Texture = Palette();
@@ -164,12 +167,12 @@ public static class Worldmap
 
 		// screens that only other code's calls bring up
 		Panel<ScorePanel>(ui);
-		Panel<ResourcePanel>(ui);
 		Panel<NewDevicePopup>(ui);
 		Panel<RichTextTooltip>(ui).uiCamera = cam;
 		// as saved in the scene: every screen starts hidden until its code opens it
 		Hide(uiRoot.GetComponentsInChildren<Panel>(true));
 		Hide(toolBox);
+		Panel<ResourcePanel>(home.transform); // the bank, part of the home menu: shown with it
 
 		// the UI prefabs the scripts instantiate
 		battlePrefab.itemListPanelPrefab = Panel<ItemListPanel>(prefabs).gameObject;
