@@ -181,13 +181,13 @@ public class PvPTests : IDisposable
         Assert.Contains("/UIRoot/ShipEditor/fightButton", bob.Do("wait 2", "show"));
 
         // alice changes team: her ship dies and she picks a ship again, red now
+        int logged = bob.Log.Length; // bob's host steps on after each command: its log is counted from before the click
         Play.Do("key Tab", "click /UIRoot/TeamPanel/joinButton1", "wait 2.1");
         Assert.Equal(1, me.die);
         Assert.Equal(1, me.team);
         Assert.True(Play.Visible("/UIRoot/ShipEditor"));
-        seen = bob.Do("wait 0.1", "show");
-        Assert.Contains("RedPlayerInfor(Clone)/name \"alice\"", seen);
-        Assert.Equal(2, seen.Split("ChangeTeam").Length); // one click, one change
+        Assert.Contains("RedPlayerInfor(Clone)/name \"alice\"", bob.Do("wait 0.1", "show"));
+        Assert.Equal(2, bob.Log.Substring(logged).Split("ChangeTeam").Length); // one click, one change
     }
 
     [Fact]
