@@ -30,17 +30,6 @@ public class MenuTests
         }
     }
 
-    // what the game logs while the lines are played
-    static string Logged(params string[] lines)
-    {
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        try { Play.Do(lines); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
-
     // the next start of the same player, with the same folders
     static void Restart()
     {
@@ -75,14 +64,14 @@ public class MenuTests
         Assert.Equal(new Vector2(100, 30) * 1.02f, button.Size);
         Play.Do("leave /UIRoot/MainMenu/settingButton");
         Assert.Equal(new Vector2(100, 30), button.Size);
-        Assert.Contains("[audio] would play buttonClick", Logged("down /UIRoot/HomeMenu/headButton"));
+        Assert.Contains("[audio] would play buttonClick", Play.Logged("down /UIRoot/HomeMenu/headButton"));
     }
 
     [Fact]
     public void VoteButtonOpensTheOfficialGroupInTheSteamOverlay()
     {
         Play.Start();
-        Assert.Contains("[Steam overlay] would open OfficialGameGroup", Logged("click /UIRoot/MainMenu/voteButton"));
+        Assert.Contains("[Steam overlay] would open OfficialGameGroup", Play.Logged("click /UIRoot/MainMenu/voteButton"));
     }
 
     [Fact]

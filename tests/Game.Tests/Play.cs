@@ -44,6 +44,17 @@ static class Play
         }
     }
 
+    // what the game logs while the lines are played
+    public static string Logged(params string[] lines)
+    {
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { Do(lines); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     // the host's mouse command for the screen point where the main camera sees a world point
     public static string At(Vector3 world)
     {

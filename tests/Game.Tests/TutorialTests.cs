@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -81,18 +79,11 @@ public class TutorialTests
     public void AWeaponPlacedAsTheShipFiresHasStarted()
     {
         Open();
-        var log = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            Play.Do("click " + Parts + "Cannon", Aim(0, 1), "wait 1.5");
-            for (int f = Me.NetFrame; Me.NetFrame == f; ) Play.Do("wait 0");
-            Play.Do("press 0", "wait 0.05", "unpress 0"); // the sixth frame: the next NetUpdate
-        }
-        finally { Console.SetOut(console); }
+        Play.Do("click " + Parts + "Cannon", Aim(0, 1), "wait 1.5");
+        for (int f = Me.NetFrame; Me.NetFrame == f; ) Play.Do("wait 0");
+        string log = Play.Logged("press 0", "wait 0.05", "unpress 0"); // the sixth frame: the next NetUpdate
         Assert.Equal(2, Me.chunk.GetData(8, 9).device);
-        Assert.DoesNotContain("[Error]", log.ToString());
+        Assert.DoesNotContain("[Error]", log);
     }
 
     // Cleared fights unlock the next device; a lost ship comes back as the default one and the fight is retried;
