@@ -47,6 +47,9 @@ public class IslandWarTests
             Alice(true);
             Assert.Equal("+1/s", ArmyUI.Instance.rateLabel.Text);
             int pts = int.Parse(ArmyUI.Instance.ptsLabel.Text);
+            System.Threading.Thread.Sleep(2000);
+            Play.Do("wait 1"); // between the server's updates the panel counts the points from the clock, as the rate says
+            Assert.True(int.Parse(ArmyUI.Instance.ptsLabel.Text) >= pts + 2);
             Play.Do("click /UIRoot/ArmyUI/itemListPanel/scrollPanel/a1");
             Assert.NotNull(ShipEditor.Instance.focusShip.core);
             Play.Do("click /UIRoot/ArmyUI/removeButton");

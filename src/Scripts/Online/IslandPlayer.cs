@@ -18,24 +18,27 @@ public class IslandPlayer
     public Vector2Int pos;
 
     private float m_Battery;
+    DateTime batteryTime; // the battery's own clock: a read of one doesn't eat the time the other counts
     public float battery {
         get
         {
-            m_Battery = ArmyBase.GetBattery(m_Battery, calculateTime);
-            calculateTime = DateTime.UtcNow;
+            m_Battery = ArmyBase.GetBattery(m_Battery, batteryTime);
+            batteryTime = DateTime.UtcNow;
             return m_Battery;
         }
         set {
             m_Battery = Mathf.Clamp(value, 0, 10); 
-            calculateTime = DateTime.UtcNow; 
+            batteryTime = DateTime.UtcNow; 
         }
     }
     private int m_ArmyPts;
     public int armyPts {
         get
         {
-            m_ArmyPts = ArmyBase.GetPts(m_ArmyPts, Mathf.Max(1, islandNum), calculateTime);
-            calculateTime = DateTime.UtcNow;
+            float rate = Mathf.Max(1, islandNum);
+            int pts = ArmyBase.GetPts(m_ArmyPts, rate, calculateTime);
+            calculateTime = calculateTime.AddSeconds((pts - m_ArmyPts) / rate); // the part of a point not made yet goes on counting
+            m_ArmyPts = pts;
             return m_ArmyPts;
         }
         set
