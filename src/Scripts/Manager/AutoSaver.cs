@@ -49,9 +49,7 @@ public class AutoSaver : MonoBehaviour {
 		if(timer < interval)
 			return;
 		timer = 0;
-		foreach(Task t in tasks) {
-			if(t.boolDirty)
-				t.TimedSave();
-		}
+		foreach(Task t in tasks)
+			t.TimedSave();
 	}
 }
