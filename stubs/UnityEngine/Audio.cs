@@ -2,9 +2,16 @@
 
 namespace UnityEngine
 {
+    // Made only by Create, as in Unity; its length comes from its samples.
     public class AudioClip : Object
     {
-        public float length { get; set; }
+        AudioClip() { }
+        public float length { get; private set; }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
+        {
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
+        }
     }
 
     public class AudioSource : Behaviour

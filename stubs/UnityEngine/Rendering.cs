@@ -259,9 +259,25 @@ namespace UnityEngine
         public LightShadows shadows;
     }
 
+    // A clip's length is the end of its longest curve, as in Unity; the curves animate nothing here.
     public class AnimationClip : Object
     {
-        public float length { get; set; }
+        public float length { get; private set; }
+
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            length = Math.Max(length, curve.end);
+        }
+    }
+
+    public class AnimationCurve
+    {
+        internal float end;
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve { end = timeEnd };
+        }
     }
 
     // One clip's state: nothing plays, so it keeps only its speed.

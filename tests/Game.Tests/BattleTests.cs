@@ -198,6 +198,8 @@ public class BattleTests
         Play.Do("click /UIRoot/ShipBattlePlayMode/fightButton", "mouse 640 400", "press 0", "wait 2.5");
         var kinds = Object.FindObjectsOfType<Bullet>().Select(b => b.GetType().Name).Distinct().OrderBy(n => n);
         Assert.Equal(new[] { "BoomerangBullet", "CannonBullet", "DisturbBullet", "ExplodeBullet", "FlyBullet", "FollowBullet", "LandMineBullet", "MagnetBullet" }, kinds);
+        var boomerang = Object.FindObjectOfType<BoomerangBullet>(); // damped by its own setting on the way back
+        Assert.True(RunUntil(() => boomerang.rigidbody.drag == boomerang.dampingBack, 5));
         var enemy = BattleManager.Instance.ships.Single(s => s.team == Vehicle.Team.Red);
         Assert.True(RunUntil(() => enemy.GetDeviceList().Any(d => d.body.Health < d.body.maxHealth), 5));
 
@@ -209,5 +211,12 @@ public class BattleTests
         // a filled super skill fires on its key: those devices go super for a while
         Play.Do("key 1");
         Assert.Contains(me.GetDeviceList(), d => d.superTimer > Time.time);
+
+        // the AI turns the short way to a heading across north
+        enemy.position = me.position - new Vector3(0, 0, 10);
+        enemy.rotationY = 359.5f;
+        enemy.rigid.angularVelocity = Vector3.zero;
+        Play.Do("wait 0.5");
+        Assert.InRange(Mathf.DeltaAngle(0, enemy.trans.rotation.eulerAngles.y), -10, 10);
     }
 }

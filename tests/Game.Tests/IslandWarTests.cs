@@ -69,7 +69,11 @@ public class IslandWarTests
             var bob = Bob();
             Alice(true);
             System.Threading.Thread.Sleep(2500); // the server's clock is the wall clock: alice's points grow past several ships
-            bob.Send(BE.New("addArmyShip").A("shipdata", ArmyUI.Instance.myPlayer.shipInfors[0].data).A("shipname", "b1"));
+            var heavy = new ChunkData(); // 25 columns of 8 blocks about a core: 2050 points, four of them to the island's 9000
+            for (int x = 0; x < 16; x++)
+                for (int z = 0; z < 16; z++)
+                    heavy.Set(x, z, new ChunkData.Data((byte)(x / 5 == 1 && z / 5 == 1 ? 8 : 0), (byte)(x == 8 && z == 8 ? 1 : 255), 0));
+            bob.Send(BE.New("addArmyShip").A("shipdata", CommonUtility.Compress(BE.New("ship", heavy.bytes).SaveBytes())).A("shipname", "b1"));
             Play.Do("key Escape", "wait 0.5");
             var army = UnityEngine.Object.FindObjectsOfType<ArmyIcon>().First(a => a.player.playerID == Account.Instance.playerID);
             var target = W.Icon(0, 0);
@@ -79,6 +83,7 @@ public class IslandWarTests
             bob.Send(BE.New("reduceArmy", bob.id).A("pts", 18000)); // bob's army spent: few ships, then the island's defence
             Play.Do(Play.At(army.transform.position), "press 0", Play.At(target.transform.position), "unpress 0");
             W.Until(() => IslandPlayMode.Instance.gameObject.activeSelf && BattleManager.Instance.ships.Any(s => s.team == Vehicle.Team.Red));
+            Assert.False(Play.Visible("/UIRoot/PopPanel")); // the defence pays for four ships, and they fight
             Assert.InRange(BattleManager.Instance.ships.Count(s => s.team == Vehicle.Team.Blue), 1, 5); // five a side at most
             Assert.NotEmpty(IslandPlayMode.Instance.GetComponentsInChildren<Follow3DUI>());
             var ctl = BattleManager.Instance.controlShip;

@@ -217,6 +217,15 @@ public class IslandWorldTests
         Until(() => Account.Instance.kingID == carol.id);
         Edit(1, 0);
         Assert.Equal(1800, BaseDesign.Instance.designPoints);
+
+        // at the limit, a block more on a column above the default height weighs one block
+        var cube = MapData.Instance.terrainList.SelectMany(t => t.chunk.cubeList).OrderBy(c => (c.GetTopPos() - new Vector3(0.5f, 0, 0.5f)).sqrMagnitude).First();
+        Play.Do(Play.At(cube.GetTopPos()), "press 0", "unpress 0");
+        while (cube.height < 5) Play.Do("click /UIRoot/ToolBox/upButton");
+        BaseDesign.Instance.designPoints = BaseDesign.Instance.GetWeight() + 1;
+        Play.Do("click /UIRoot/ToolBox/upButton");
+        Assert.Equal(6, cube.height);
+        Assert.False(Play.Visible("/UIRoot/PopPanel"));
     }
 
     static byte[] Png(Color c)

@@ -72,6 +72,12 @@ public class TutorialTests
         Play.Do("click /UIRoot/PopPanel/okButton", "wait 0.1");
         Assert.True(Play.Visible("/UIRoot/MainMenu/tutorialButton"));
         Assert.False(Play.Visible("/UIRoot/TutorialPlayMode") || BaseDesign.Instance.IsOpen);
+
+        // a second run goes step by step again: a block clicked while the camera lesson shows takes no later step
+        Play.Do("click /UIRoot/MainMenu/tutorialButton", "wait 0.5", "click " + Parts + "Cannon", Aim(0, 1), "press 0", "unpress 0", "press 1", "unpress 1", "wait 1");
+        Play.Do(Aim(0, 1), "press 0", "unpress 0");
+        Assert.True(ToolBoxUI.Instance.GetComponent<dfControl>().IsVisible);
+        Assert.True(Shows("guid_tips") && !Shows("guid_toolbox") && !Shows("guid_dragtoolbox"));
     }
 
     // a weapon placed on the frame of the ship's NetUpdate, which fires it at once, has started before (no error logged)
@@ -131,6 +137,7 @@ public class TutorialTests
         foreach (var (x, z) in new[] { (1, 0), (2, 0), (1, 1), (2, 1) })
             Place("Cannon", x, z);
         Assert.Equal(4, Me.GetDeviceList().Count(d => d.combineInfor != null));
+        Assert.All(Me.GetDeviceList().Where(d => d.combineInfor != null), d => Assert.Equal(4, d.cube.defence)); // a hit on any block of it counts alike
         Assert.True(Shows("fightButton"));
         fight();
         clear();

@@ -219,7 +219,9 @@ public static class GamePrefabs
 	{
 		var a = go.AddComponent<Animation>();
 		a.playAutomatically = false;
-		a.AddClip(new AnimationClip { name = clip, length = length }, clip);
+		var c = new AnimationClip { name = clip };
+		c.SetCurve("", typeof(Animation), "m_Enabled", AnimationCurve.Linear(0, 1, length, 1)); // its length: a curve that keeps the Animation on
+		a.AddClip(c, clip);
 		return a;
 	}
 

@@ -27,7 +27,7 @@ public static class Worldmap
 		var mapParams = gm.AddComponent<MapParams>();
 		gm.AddComponent<SPhyxManager>();
 		var raycast = gm.AddComponent<RaycastManager>();
-		gm.AddComponent<AudioManager>().buttonClick = new AudioClip { name = "buttonClick", length = 0.1f };
+		gm.AddComponent<AudioManager>().buttonClick = AudioClip.Create("buttonClick", 4410, 1, 44100, false, false);
 		gm.AddComponent<HomeData>();
 		var levelData = gm.AddComponent<LevelData>();
 		gm.AddComponent<Account>();

@@ -254,7 +254,8 @@ public class Vehicle : MonoBehaviour
                     _AddDevice(ix, iz, d, c);
                 }
 				// 更新该方块中附件的角度
-                c.topDevice.rotation = d.rotation;
+                if (c.topDevice)
+                    c.topDevice.rotation = d.rotation;
             }
         }
         //水平高度限制

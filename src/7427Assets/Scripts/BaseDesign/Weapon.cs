@@ -271,7 +271,7 @@ public class Weapon : Device
 
         if (allBullet.Count > 0)
         {
-            bullet = allBullet[0];
+            bullet = bulletCache.Count > 0 ? bulletCache.Dequeue() : allBullet[0];
             bullet.trans.position = GetPos();
             bullet.trans.rotation = targetRo;
             bullet.enabled = true;

@@ -364,7 +364,7 @@ public class BaseDesign : Panel,EscapeHandler{
 		{
 			if(heightDelta>0)
 			{
-				heightDelta=d.height-(int)BattlePrefab.Instance.defaultShipHeight;
+				heightDelta=d.height-Mathf.Max(oriD.height,(int)BattlePrefab.Instance.defaultShipHeight);
 				heightDelta*=BattlePrefab.Instance.homeCubeWeight;
 			}
 		}

@@ -220,7 +220,8 @@ public class CubeCombine {
 	public static CubeCombine operator +(CubeCombine combine, Cube cube) {
 		combine.cubes.Add(cube);
 		cube.combine = combine;
-		cube.CaculateState();
+		foreach(Cube c in combine.cubes)
+			c.CaculateState();
 		return combine;
 	}
 }

@@ -123,8 +123,10 @@ public class MeleeDevice : Device, TriggerReciever {
 		}
 	}
 	protected virtual bool Attack(Target target) {
-		if(target.vehicle == null)
+		if(target.vehicle == null) {
 			Debug.LogError("target " + target.device);
+			return false;
+		}
 		if(target.vehicle.team == vehicle.team)
 			return false;
 		bool hit = target.Hit(finalAttack, body);

@@ -22,7 +22,7 @@ public class BoomerangBullet : FlyBullet {
 
 	private void FlyBack(){
 		boolFlyOut = false;
-		rigid.drag = damping;
+		rigid.drag = dampingBack;
 	}
 
 	public override void OnDie(Target attacker){

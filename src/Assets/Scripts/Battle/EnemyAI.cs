@@ -70,6 +70,7 @@ public class EnemyAI : MonoBehaviour {
 			var device = item.GetComponent<Device>();
 			if(!device){
 				Debug.LogError(item);
+				continue;
 			}
 			var vehicle = device.vehicle;
 			if(!vehicle || vehicle.boolDead) {
@@ -140,7 +141,7 @@ public class EnemyAI : MonoBehaviour {
 
 			float rateY = Quaternion.LookRotation(toOriPos).eulerAngles.y;
 			float currentY = ship.trans.rotation.eulerAngles.y;
-			float toMove = Mathf.MoveTowardsAngle(currentY, rateY, Time.fixedDeltaTime * rotAcc) - currentY;
+			float toMove = Mathf.DeltaAngle(currentY, Mathf.MoveTowardsAngle(currentY, rateY, Time.fixedDeltaTime * rotAcc));
 			ship.rigid.AddTorque(Vector3.up * toMove, ForceMode.Acceleration);
 		}
 	}

@@ -136,7 +136,8 @@ public class IslandPlayMode : PlayMode
 					bool boolOk = Generate(1,true);
 					if(!boolOk)
 					{
-						LackPts(1);
+						if(liveShips[1].Count <=0)
+							LackPts(1);
 						return;
 					}
 				}

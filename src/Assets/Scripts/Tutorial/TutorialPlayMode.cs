@@ -353,7 +353,7 @@ public class TutorialPlayMode : PlayMode
 
     void Next(int i)
     {
-        if (i < steps.Count && i > stepIndex)
+        if (i < steps.Count && i == stepIndex + 1)
         {
             ExeStep(i);
         }
@@ -381,6 +381,7 @@ public class TutorialPlayMode : PlayMode
         updateFunc = null;
         stepIndex = 0;
         onClickFight = null;
+        fightButton.IsVisible = false;
 
         steps[0].Invoke(0);
         UnlockADevice(toUnlockDevices[0]);
