@@ -49,8 +49,7 @@ public class RegisterPanel : Panel
 			email.boolPass = b;
 			if(!b)
 				email.msg.Text = "请输入正确的邮箱";
-			else
-				CheckAllPass();
+			CheckAllPass();
 		};
 		
 		nickName.box.TextChanged += (c, args) => 
@@ -59,18 +58,18 @@ public class RegisterPanel : Panel
 			nickName.boolPass = b;
 			if(!b)
 				nickName.msg.Text = "名字长度在3到14个字母或汉字之间";
-			else
-				CheckAllPass();
+			CheckAllPass();
 		};
 		
 		pw.box.TextChanged += (c, args) => 
 		{ 
 			var b = IsPW(pw.box.Text);
 			pw.boolPass = b;
+			if(pw2.okSprite.IsVisible)
+				pw2.boolPass = pw2.box.Text == pw.box.Text;
 			if(!b)
 				pw.msg.Text = "以字母开头，长度在6~18之间，只能是字母,数字,_";
-			else
-				CheckAllPass();
+			CheckAllPass();
 		};
 		
 		pw2.box.TextChanged += (c, args) => 
@@ -79,8 +78,7 @@ public class RegisterPanel : Panel
 			pw2.boolPass = b;
 			if(!b)
 				pw2.msg.Text = "两次密码不一致";
-			else
-				CheckAllPass();
+			CheckAllPass();
 		};
 		
 		registerButton.Click += (arg1, arg2) => 

@@ -144,7 +144,9 @@ public class IslandWorldTests
         int id = Account.Instance.playerID;
         Play.Do("click /UIRoot/HomeMenu/userNameButton", "click /UIRoot/LoginWindow/registerButton", "set /UIRoot/RegisterPanel/email/box Text f@mail.com",
             "set /UIRoot/RegisterPanel/nickName/box Text carol", "set /UIRoot/RegisterPanel/pw/box Text secret1", "set /UIRoot/RegisterPanel/pw2/box Text secret1",
-            "click /UIRoot/RegisterPanel/registerButton");
+            "set /UIRoot/RegisterPanel/pw/box Text secret2"); // the second box no longer confirms the first
+        Assert.False(Play.Control("/UIRoot/RegisterPanel/registerButton").IsEnabled);
+        Play.Do("set /UIRoot/RegisterPanel/pw2/box Text secret2", "click /UIRoot/RegisterPanel/registerButton");
         Until(() => PopPanel.instance.IsOpen);
         Assert.Equal(Translator.Instance.Translate("nicknameexists"), PopPanel.instance.label.Text);
         Assert.Equal(id, Account.Instance.playerID);
