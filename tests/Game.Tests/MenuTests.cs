@@ -160,6 +160,8 @@ public class MenuTests
         Assert.False(Play.Visible("/UIRoot/NamePanel"));
         Assert.Equal("bob", ((dfLabel)Play.Control("/UIRoot/HomeMenu/nickNameLabel")).Text);
         Until(() => IslandPlayerManager.Instance.Get(Account.Instance.playerID)?.nickname == "bob");
+        Restart(); // the account keeps the name: no question at the next start
+        Assert.False(Play.Visible("/UIRoot/NamePanel"));
 
         Play.Start("carol"); // a Steam name: no question
         Assert.False(Play.Visible("/UIRoot/NamePanel"));

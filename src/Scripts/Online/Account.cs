@@ -69,7 +69,13 @@ public class Account : MonoBehaviour
     {
         if (File.Exists(filename))
         {
-
+            BE be = BE.Load(filename);
+            be.ReadSon("nickname", ref m_nickname);
+            be.ReadSon("batteryNum", ref batteryNum);
+            be.ReadSon("goldNum", ref goldNum);
+            be.ReadSon("diamondNum", ref diamondNum);
+            be.ReadSon("shipCapacity", ref shipCapacity);
+            be.ReadSon("homeCapacity", ref homeCapacity);
         }
         else
         {
@@ -135,7 +141,13 @@ public class Account : MonoBehaviour
 
     public void Save()
     {
-        var be = BE.New("account");
+        var be = BE.New("account")
+            .A("nickname", m_nickname)
+            .A("batteryNum", batteryNum)
+            .A("goldNum", goldNum)
+            .A("diamondNum", diamondNum)
+            .A("shipCapacity", shipCapacity)
+            .A("homeCapacity", homeCapacity);
         be.Save(filename);
     }
 
