@@ -122,7 +122,7 @@ public class AvatarPanel : Panel, EscapeHandler {
         Vector2 relative = localPos -
                            new Vector2(ui.Parent.RelativePosition.x + ui.RelativePosition.x,
                                        ui.Parent.RelativePosition.y + ui.RelativePosition.y);
-        return new Vector2(relative.x / bigSprite.Size.x, 1 - (relative.y / ui.Size.y));
+        return new Vector2(relative.x / ui.Size.x, 1 - (relative.y / ui.Size.y));
     }
 
     void FixedUpdate()

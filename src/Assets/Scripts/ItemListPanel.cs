@@ -159,6 +159,8 @@ public class ItemListPanel : TweenPanel {
             if (func(objList[i]))
             {
                 Destroy(scrollPanel.GetChild(i).gameObject);
+                scrollPanel.GetChild(i).parent = null;
+                objList.RemoveAt(i);
                 return;
             }
         }

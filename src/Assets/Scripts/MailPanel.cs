@@ -122,7 +122,7 @@ public class MailPanel : Panel, EscapeHandler
         {
             Destroy(item.gameObject);
         }
-        mails.Sort((x, y) => { return x.time - y.time <= TimeSpan.Zero ? 1 : -1; });
+        mails.Sort((x, y) => y.time.CompareTo(x.time));
         for (int i = 0; i < mails.Count; ++i)
         {
             MailBase m = mails[i];

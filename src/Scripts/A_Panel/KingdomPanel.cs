@@ -13,7 +13,8 @@ public class KingdomPanel : LeaderBoard
     {
         if (infors.Count > 0)
         {
-            title.Text = Translator.Instance.Translate("kingdomof") + IslandPlayerManager.Instance.Get(infors[0].king).nickname + Translator.Instance.Translate("kingdomofend");
+            IslandPlayer king = IslandPlayerManager.Instance.Get(infors[0].king);
+            title.Text = Translator.Instance.Translate("kingdomof") + (king != null ? king.nickname : string.Empty) + Translator.Instance.Translate("kingdomofend");
         }
     }
     // Use this for initialization

@@ -188,7 +188,7 @@ public class TouchManager : MonoBehaviour
         {
             if (value == null)
             {
-                var popup = popStack.Pop();
+                if (popStack.Count > 0) popStack.Pop();
             }
             else if (popStack.Count == 0 || popStack.Peek() != value)
             {

@@ -60,6 +60,7 @@ public class Workshop : Panel, EscapeHandler
 		titleLabel.Text = CommonUtility.GetShortName(filename);
 		var tex = RTImage(Camera.main);
 		var texb = tex.EncodeToJPG();
+		Destroy(tex);
 		sharingPreviewFile = "temp.jpg";
 		SteamRemoteStorage.FileWrite (sharingPreviewFile,texb,texb.Length);
 		Open ();
