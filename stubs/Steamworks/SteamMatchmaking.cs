@@ -71,7 +71,7 @@ namespace Steamworks
             l.Members.Add(new LobbyMember { Id = Me, Pid = Environment.ProcessId });
             Local.Save(PathOf(id), l);
             joined[id] = l;
-            SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = id });
+            SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = id, m_EChatRoomEnterResponse = 1 });
             return SteamAPI.Result(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id });
         }
 
@@ -86,7 +86,7 @@ namespace Steamworks
                 return true;
             });
             if (response == 1) joined[id.m_SteamID] = Read(id);
-            var r = new LobbyEnter_t { m_ulSteamIDLobby = id.m_SteamID };
+            var r = new LobbyEnter_t { m_ulSteamIDLobby = id.m_SteamID, m_EChatRoomEnterResponse = response };
             SteamAPI.Post(r);
             return SteamAPI.Result(r);
         }

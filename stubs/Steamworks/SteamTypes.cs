@@ -69,6 +69,7 @@ namespace Steamworks
     public enum ELobbyComparison { k_ELobbyComparisonEqual, k_ELobbyComparisonNotEqual }
     [Flags] public enum EChatMemberStateChange { k_EChatMemberStateChangeEntered = 1, k_EChatMemberStateChangeLeft = 2, k_EChatMemberStateChangeDisconnected = 4 }
     public enum EChatEntryType { k_EChatEntryTypeInvalid }
+    public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1 }
     public enum EP2PSend { k_EP2PSendUnreliableNoDelay, k_EP2PSendReliable }
     public enum EP2PSessionError { }
     public enum EUGCQuery { k_EUGCQuery_RankedByTrend }
@@ -80,7 +81,7 @@ namespace Steamworks
 
     public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
     public struct LobbyMatchList_t { public uint m_nLobbiesMatching; }
-    public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; }
+    public struct LobbyEnter_t { public ulong m_ulSteamIDLobby; public uint m_EChatRoomEnterResponse; }
     public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
     public struct LobbyChatUpdate_t { public ulong m_ulSteamIDUserChanged; public uint m_rgfChatMemberStateChange; }
     public struct LobbyChatMsg_t { public uint m_iChatID; }

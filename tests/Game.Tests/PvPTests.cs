@@ -232,6 +232,17 @@ public class PvPTests : IDisposable
         Assert.Single(MapData.Instance.terrainList);
     }
 
+    [Fact]
+    public void JoiningARoomThatIsGoneListsTheRoomsAgain()
+    {
+        Start(true);
+        bob.Do(Create);
+        Play.Do("click /UIRoot/MainMenu/multiButton");
+        bob.Do("key Escape", "click /UIRoot/PopPanel/okButton");
+        Assert.DoesNotContain("[Error]", Play.Logged("click " + Scroll, "wait 0.1"));
+        Assert.Null(Play.Control(Scroll));
+    }
+
     // A host process of its own: another Steam user and data folder on the same Steam folder, fed the host's commands.
     sealed class Peer : IDisposable
     {

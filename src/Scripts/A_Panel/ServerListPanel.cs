@@ -132,6 +132,7 @@ public class ServerListPanel : Panel,EscapeHandler
         if (bIOFailure)
         {
             Debug.LogError("bIOFailure");
+            return;
         }
         for (int i = 0; i < response.m_nLobbiesMatching; i++)
         {
@@ -174,9 +175,17 @@ public class ServerListPanel : Panel,EscapeHandler
         var id = new CSteamID(response.m_ulSteamIDLobby);
         var ugcString = SteamMatchmaking.GetLobbyData(id, "ugchandle");
         var ugcTime = SteamMatchmaking.GetLobbyData(id,"ugctime");
-        var time=uint.Parse(ugcTime);
+        uint time;
+        ulong ugcID;
+        if (bIOFailure || response.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess
+            || !uint.TryParse(ugcTime, out time) || !ulong.TryParse(ugcString, out ugcID))
+        {
+            SteamMatchmaking.LeaveLobby(m_SteamIDLobby);
+            GetLobbies();
+            return;
+        }
         ugcUpdateTime = CommonUtility.UnixTime2DataTime(time);
-        var ugc = new UGCHandle_t(ulong.Parse(ugcString));
+        var ugc = new UGCHandle_t(ugcID);
         var tmpFileName = CommonUtility.GetTmpFileName(ugc);
 
         if (File.Exists(tmpFileName))
@@ -220,6 +229,8 @@ public class ServerListPanel : Panel,EscapeHandler
         else
         {
             Debug.LogError("OnRemoteStorageDownloadUGCResult_t " + response.m_eResult + ":" + response.m_pchFileName);
+            SteamMatchmaking.LeaveLobby(m_SteamIDLobby);
+            GetLobbies();
         }
     }
 
