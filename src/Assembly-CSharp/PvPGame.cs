@@ -103,6 +103,8 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
             }
         }
         PvPPlayer player = GetPlayer((ulong)SteamUser.GetSteamID());
+        if (player == null)
+            return;
         string playerColor = player.team == 0 ? "blue" : "red";
         TalkPanel.Instance.AddHistory("[color " + playerColor + "]" + player.nickName + ":[/color]" + msg);
     }

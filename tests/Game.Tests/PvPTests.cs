@@ -243,6 +243,21 @@ public class PvPTests : IDisposable
         Assert.Null(Play.Control(Scroll));
     }
 
+    [Fact]
+    public void AJoinerPassesOverAHitOnAFighterItDoesNotKnowYet()
+    {
+        Fighters();
+        using (var carol = new Peer("carol"))
+        {
+            carol.Do("click /UIRoot/MainMenu/multiButton", "click " + Scroll, "wait 0.2");
+            Play.Do("wait 0.1"); // alice answers carol; bob's host waits, so carol does not know him yet
+            Bob.ship.chunk.GetAtIndex(8, 8).Hit(1e6f, PvPGame.Instance.localPlayer.ship.chunk.GetAtIndex(8, 8));
+            string seen = carol.Do("wait 0.1");
+            Assert.Contains("_PlayerInfor alice", seen);
+            Assert.DoesNotContain("[Error]", seen);
+        }
+    }
+
     // A host process of its own: another Steam user and data folder on the same Steam folder, fed the host's commands.
     sealed class Peer : IDisposable
     {

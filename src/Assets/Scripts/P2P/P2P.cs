@@ -201,7 +201,8 @@ public class P2P : MonoBehaviour {
         ulong killerid = 0;
         if (be.ReadSon("killer", ref killerid, false)) {
             PvPPlayer newk = PvPGame.Instance.GetPlayer(killerid);
-            be.ReadSon("kill", ref newk.kill, true);
+            if (newk != null)
+                be.ReadSon("kill", ref newk.kill, true);
         }
         PvPGame.Instance.RefreshTeamUI();
     }
@@ -243,8 +244,10 @@ public class P2P : MonoBehaviour {
         ChunkData.Data cData = new ChunkData.Data(data, 0);
         PvPPlayer toP = PvPGame.Instance.GetPlayer(toSteamID);
         PvPPlayer fromP = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (toP == null)
+            return;
 
-        toP.ship.attacker = fromP.ship.core.body;
+        toP.ship.attacker = fromP != null ? fromP.ship.core.body : null;
         toP.ship.DynamicChangeDataAt(start, num, cData, false);
 
         if (cData.height == 0 && toP.ship.core != null)
@@ -265,12 +268,16 @@ public class P2P : MonoBehaviour {
     void OnSuperMessage(CSteamID steamID, BinaryReader im) {
         int ptNum = im.ReadInt32();
         PvPPlayer toP = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (toP == null)
+            return;
         toP.ship.Super(ptNum);
     }
 
     void _Talk(CSteamID steamID, BinaryReader im) {
         string talk = im.ReadString();
         PvPPlayer toP = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (toP == null)
+            return;
 
         string color = toP.team == 0 ? "blue" : "red";
         TalkPanel.Instance.AddHistory("[color " + color + "]" + toP.nickName + ":[/color]" + talk);
