@@ -43,6 +43,7 @@ namespace Steamworks
         public ulong m_PublishedFileId;
         public PublishedFileId_t(ulong id) { m_PublishedFileId = id; }
         public static implicit operator ulong(PublishedFileId_t id) { return id.m_PublishedFileId; }
+        public override string ToString() { return m_PublishedFileId.ToString(); }
     }
 
     public struct UGCQueryHandle_t
