@@ -234,7 +234,7 @@ public class Ship : Vehicle
             int iz = c.z + Chunk.size / 2;
             ChunkData.Data d = chunk.GetData(ix,iz);
             d.height = 0;
-            d.device = 255;
+            d.device = Device.noneDevice;
             DynamicChangeDataAt(ix, iz, d, isEdit);
             
         }

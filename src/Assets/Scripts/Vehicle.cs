@@ -149,7 +149,7 @@ public class Vehicle : MonoBehaviour
                 v.y = d.height;
                 v.z = z;
                 Cube c = chunk.AddInternal(v);
-                if (d.device == 255)
+                if (d.device == Device.noneDevice)
                 {
                     continue;
                 }
@@ -187,7 +187,7 @@ public class Vehicle : MonoBehaviour
     {
         if (d.height == 0)
         {
-            d.device = 255;
+            d.device = Device.noneDevice;
         }
         Cube c = chunk.GetAtIndex(ix, iz);
         RefreshMass();
@@ -245,7 +245,7 @@ public class Vehicle : MonoBehaviour
                 c = chunk.AddInternal(new Vector3Int(ix, d.height, iz));
             }
 			// 新方块中有部件，则
-            if (d.device != 255)
+            if (d.device != Device.noneDevice)
             {
 				// 若该方块处原先没有部件
                 if (!c.topDevice)

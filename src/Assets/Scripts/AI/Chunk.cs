@@ -43,7 +43,7 @@ public class Chunk : MonoBehaviour {
 		
 		trans = transform;
 
-		cubes = new Cube[16,16];
+		cubes = new Cube[chunkLength,chunkLength];
 	}
 
 	public void Remove(Cube cube) {
@@ -58,7 +58,7 @@ public class Chunk : MonoBehaviour {
 		maxHeight = 0;
 		
 		cubeList.Clear();
-		cubes = new Cube[16, 16];
+		cubes = new Cube[chunkLength, chunkLength];
 	}
 
 	public Cube GetAtIndex(int ix, int iz) {
@@ -103,17 +103,14 @@ public class Chunk : MonoBehaviour {
 		Cube c = cubes[ix, iz];
 		if(c != null)
 			return c.GetData();
-		return new ChunkData.Data(0, 255, 0);
+		return new ChunkData.Data(0, Device.noneDevice, 0);
 	}
 	
 	public ChunkData GetDatas() {
 		ChunkData cd = new ChunkData();
-		ChunkData.Data d;
-		d = new ChunkData.Data();
-		for(int i = 0; i < 16; ++ i)
-			for(int j = 0; j < 16; ++ j) {
-				d = GetData(i, j);
-				cd.Set(i, j, d);
+		for(int i = 0; i < chunkLength; ++ i)
+			for(int j = 0; j < chunkLength; ++ j) {
+				cd.Set(i, j, GetData(i, j));
 		}
 		return cd;
 	}
@@ -133,11 +130,11 @@ public class Chunk : MonoBehaviour {
 		int w = 0;
 		ChunkData cd = new ChunkData();
 		cd.bytes = data;
-		for(int i = 0; i < 16; ++ i)
-			for(int j = 0; j < 16; ++ j) {
+		for(int i = 0; i < chunkLength; ++ i)
+			for(int j = 0; j < chunkLength; ++ j) {
 				ChunkData.Data d = cd.Get(i, j);
 				w += d.height * cubeWeight;
-				if(d.device != 255)
+				if(d.device != Device.noneDevice)
 					w += Device.DefaultWeight;
 			}
 		return w;
@@ -145,28 +142,27 @@ public class Chunk : MonoBehaviour {
 }
 
 public class ChunkData {
-	public byte[] bytes = new byte[768]; //16*16*3
+	public byte[] bytes = new byte[ByteSize];
 
 	public const int DataSize = 3;
-	public const int ByteSize = 16*16*DataSize;
+	public const int ByteSize = Chunk.chunkLength*Chunk.chunkLength*DataSize;
 
 	public ChunkData() {
 	}
 
 	public void Set(int ix, int iz, ChunkData.Data d) {
-		bytes[(ix + iz * 16) * 3] = d.height;
-		bytes[(ix + iz * 16) * 3 + 1] = d.device;
-		bytes[(ix + iz * 16) * 3 + 2] = d.rotation;
+		bytes[(ix + iz * Chunk.chunkLength) * DataSize] = d.height;
+		bytes[(ix + iz * Chunk.chunkLength) * DataSize + 1] = d.device;
+		bytes[(ix + iz * Chunk.chunkLength) * DataSize + 2] = d.rotation;
 	}
 
 	public void Set(byte ix, byte iz, byte[] bs) {
-		for(int i = 0; i < 3; ++ i)
-			bytes[(ix + iz * 16) * 3 + i] = bs[i];
+		for(int i = 0; i < DataSize; ++ i)
+			bytes[(ix + iz * Chunk.chunkLength) * DataSize + i] = bs[i];
 	}
 
 	public Data Get(int ix, int iz) {
-		Data data = new Data(bytes, (ix + iz * 16) * 3);
-		return data;
+		return new Data(bytes, (ix + iz * Chunk.chunkLength) * DataSize);
 	}
 
 	public struct Data{
@@ -195,7 +191,7 @@ public class ChunkData {
 		}
 		
 		public byte[] GetBytes() {
-			return new byte[3]{height, device, rotation};
+			return new byte[DataSize]{height, device, rotation};
 		}
 		
 		public static bool operator ==(Data l, Data r) {

@@ -82,7 +82,7 @@ public class Cube : Target {
 	public int z;
 	
 	public ChunkData.Data GetData() {
-		ChunkData.Data d = new ChunkData.Data((byte)height, 255, 0);
+		ChunkData.Data d = new ChunkData.Data((byte)height, Device.noneDevice, 0);
 		if(topDevice) {
 			d.device = (byte)topDevice.typeIndex;
 			d.rotation = (byte)topDevice.rotation;

@@ -33,7 +33,7 @@ public class BlockHull : MonoBehaviour
 		for(int i=0;i<renderTeams.Length;i++)
 		{
 			MeshFilter mf = renderTeams[i].filter;
-			if((bool)mf.mesh)
+			if(mf.mesh)
 				Destroy(mf.mesh);
 			mf.mesh = null;
 		}
@@ -48,7 +48,7 @@ public class BlockHull : MonoBehaviour
 		ChunkData cdata = chunk.GetDatas ();
 		if(needTex)
 		{
-			topTex = new Texture2D (16, 16, TextureFormat.RGBA32, false,false);
+			topTex = new Texture2D (Chunk.chunkLength, Chunk.chunkLength, TextureFormat.RGBA32, false,false);
 			topTex.filterMode = FilterMode.Point;
 			AddTopMeshData (topTex, cdata, topData);topTex.Apply();
 			renderTeams[0].renderer.material.SetTexture ("_ColorTex", topTex);
@@ -78,8 +78,7 @@ public class BlockHull : MonoBehaviour
 		System.Func<int,int,int> getHeight = (ix,iz)=>{
 			int uix = Mathf.Clamp(ix,0,15);
 			int uiz = Mathf.Clamp(iz,0,15);
-			ChunkData.Data a = cdata.Get(uix,uiz);
-			return a.height;
+			return cdata.Get(uix,uiz).height;
 		};
 		int outCount = 0;
 		if(getHeight(x+1,z+1) > height)outCount++;
@@ -87,7 +86,7 @@ public class BlockHull : MonoBehaviour
 		if(getHeight(x,z+1) > height)outCount++;
 
 		float rate = 1;
-		if(data.device != 255)
+		if(data.device != Device.noneDevice)
 		{
 			rate = CommonPrefab.Instance.grayRate2;
 		}else
@@ -110,9 +109,9 @@ public class BlockHull : MonoBehaviour
 	void AddTopMeshData(Texture2D topTex,ChunkData cdata,MeshData topMesh)
 	{
 		int maxHeight = chunk.maxHeight;
-		int[,,] colorData = new int[maxHeight,16,16];
-		for(int x=0;x < 16;x ++)
-			for(int z=0;z < 16;z ++)
+		int[,,] colorData = new int[maxHeight,Chunk.chunkLength,Chunk.chunkLength];
+		for(int x=0;x < Chunk.chunkLength;x ++)
+			for(int z=0;z < Chunk.chunkLength;z ++)
 			{
 				ChunkData.Data data = cdata.Get(x,z);
 				if(data.height == 0)
@@ -132,18 +131,18 @@ public class BlockHull : MonoBehaviour
 			}
 		
 		for(int h = 0;h < maxHeight;h++)
-			for(int x=0;x<16;x++)
-				for(int z=0;z<16;z++)
+			for(int x=0;x<Chunk.chunkLength;x++)
+				for(int z=0;z<Chunk.chunkLength;z++)
 				{
 					if(colorData[h,x,z] == 1)
 					{
 						
 						int i;
-						for(i=1;(i+x < 16 && colorData[h,x+i,z] > 0);i++);
+						for(i=1;(i+x < Chunk.chunkLength && colorData[h,x+i,z] > 0);i++);
 						
 						bool stop = false;
 						int j;
-						for(j=1;j+z < 16 ;j++)
+						for(j=1;j+z < Chunk.chunkLength ;j++)
 						{
 							for(int k=0;k < i;k++)
 							{
@@ -164,9 +163,9 @@ public class BlockHull : MonoBehaviour
 							}
 						}
 						
-						AddTopFace(topMesh,x+-Chunk.chunkLength/2,z+-Chunk.chunkLength/2,i,
+						AddTopFace(topMesh,x-Chunk.chunkLength/2,z-Chunk.chunkLength/2,i,
 						           j,h);
-						AddBottomFace(topMesh,x+-Chunk.chunkLength/2,z+-Chunk.chunkLength/2,i,
+						AddBottomFace(topMesh,x-Chunk.chunkLength/2,z-Chunk.chunkLength/2,i,
 						              j,-1);
 					}
 				}
