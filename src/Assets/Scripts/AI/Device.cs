@@ -102,7 +102,7 @@ public class Device : BasicComponent {
 	
 	public virtual bool OnHit(float point, Target attacker) {
 		if(hitEffect) {
-			hitEffect.Shake(attacker.trans.forward * shakeRate, (float)body.Health / body.maxHealth);
+			hitEffect.Shake(attacker.trans.forward * shakeRate, body.Health / body.maxHealth);
 		}
 		return true;
 	}
@@ -193,8 +193,8 @@ public class Device : BasicComponent {
 	public virtual void OnDie (Target attacker)
 	{
 		Transform t = BattlePrefab.Instance.explodePrefab;
-		Transform trans = PoolManager.pool_explode.Pop(t, this.trans.position, t.rotation, true) as Transform;
-		BattlePrefab.Instance.StartCoroutine(PoolManager.pool_explode.Push(trans, 1));
+		Transform explosion = PoolManager.pool_explode.Pop(t, this.trans.position, t.rotation, true) as Transform;
+		BattlePrefab.Instance.StartCoroutine(PoolManager.pool_explode.Push(explosion, 1));
 		
 		vehicle.RemoveParts(this);
 		gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");

@@ -53,7 +53,7 @@ public class EnemyBirth : Device, EscapeHandler {
 		base.OnCustomToolBox ();
 		
 		dfControl control = ToolBoxUI.Instance.GetComponent<dfPanel>().AddPrefab(LevelData.Instance.NPCInforPanelPrefab);
-		control.RelativePosition = (Vector3) new Vector2(0, ToolBoxUI.Instance.GetComponent<dfPanel>().Height);
+		control.RelativePosition = new Vector2(0, ToolBoxUI.Instance.GetComponent<dfPanel>().Height);
 		control.PerformLayout();
 		npcInforUI = control.GetComponent<NPCInforUI>();
 		npcInforUI.infor = this;

@@ -39,8 +39,7 @@ public class RepairDevice : Device {
 	
 	IEnumerator Repair () {
 		yield return new WaitForSeconds(repairElapse);
-		if(boolObstructed){}
-		else {
+		if(!boolObstructed) {
 			anim.Play();
 
 			Collider[] colliders = Physics.OverlapSphere(trans.position, finalRange, layerMask);

@@ -166,7 +166,7 @@ public static class StyleManager
 
     public static void ValidateOnEdit()
     {
-        List<Device> deviceList = new List<Device>();
+        List<Device> deviceList;
 
         if (BaseDesign.Instance.vehicle is Ship)
         {

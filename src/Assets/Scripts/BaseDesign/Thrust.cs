@@ -14,14 +14,11 @@ public class Thrust : Device
     public override void CaculateEffectToVehicle()
     {
         base.CaculateEffectToVehicle();
-        Ship Ship = vehicle as Ship;
-        if (Ship && boolObstructed == false)
+        Ship ship = vehicle as Ship;
+        if (ship && boolObstructed == false)
         {
-            float f = force;
-            float rotf = rotForce;
-
-            Ship.finalForce += f;
-            Ship.finalRotForce += rotf;
+            ship.finalForce += force;
+            ship.finalRotForce += rotForce;
         }
     }
     public override void Super()
@@ -36,13 +33,13 @@ public class Thrust : Device
         base.FixedUpdate();
         if (IsSuper && vehicle is Ship)
         {
-            Ship Ship = vehicle as Ship;
-            if (Ship && !boolObstructed)
+            Ship ship = vehicle as Ship;
+            if (ship && !boolObstructed)
             {
                 if (combineInfor != null)
-                    Ship.rigid.AddForce(combineInfor.deviceList.Count * superForce * Ship.trans.forward * Time.fixedDeltaTime);
+                    ship.rigid.AddForce(combineInfor.deviceList.Count * superForce * ship.trans.forward * Time.fixedDeltaTime);
                 else
-                    Ship.rigid.AddForce(superForce * Ship.trans.forward * Time.fixedDeltaTime);
+                    ship.rigid.AddForce(superForce * ship.trans.forward * Time.fixedDeltaTime);
             }
         }
     }

@@ -53,7 +53,7 @@ public class Weapon : Device
 
     protected int lastShootNetFrame;
 
-    private List<Target> colliders = new List<Target>();
+    private List<Target> targets = new List<Target>();
 
     protected virtual Target enemy
     {
@@ -76,7 +76,7 @@ public class Weapon : Device
             enemyTypeMask |= attackType;
         }
         gunAnim = GetComponentInChildren<Animation>();
-        colliders.Capacity = 5;
+        targets.Capacity = 5;
     }
 
     public override void OnAddToVehicle()
@@ -134,10 +134,10 @@ public class Weapon : Device
 
         if (enemy == null)
         {
-            GetEnemys(ref colliders);
-            for (int i = 0; i < colliders.Count; i++)
+            GetEnemys(ref targets);
+            for (int i = 0; i < targets.Count; i++)
             {
-                Target target = colliders[i];
+                Target target = targets[i];
                 if (NeedAttack(target))
                 {
                     enemy = target;
@@ -168,10 +168,10 @@ public class Weapon : Device
         }
     }
 
-    protected virtual void GetEnemys(ref List<Target> colliders)
+    protected virtual void GetEnemys(ref List<Target> targets)
     {
-        colliders.Clear();
-        SPhyxManager.Instance.OverlapEnemyDevices(vehicle, trans.position, finalRange, enemyTypeMask, ref colliders);
+        targets.Clear();
+        SPhyxManager.Instance.OverlapEnemyDevices(vehicle, trans.position, finalRange, enemyTypeMask, ref targets);
     }
 
     protected virtual bool NeedAttack(Target e)
@@ -219,14 +219,14 @@ public class Weapon : Device
         {
             return false;
         }
-        float shootElapse2 = IsSuper ? shootElapse / superShootRate : shootElapse;
-        if (frame - lastShootNetFrame < (int)(shootElapse2 / 0.1f))
+        float finalShootElapse = IsSuper ? shootElapse / superShootRate : shootElapse;
+        if (frame - lastShootNetFrame < (int)(finalShootElapse / GSet.syncElapse))
         {
             return false;
         }
         lastShootNetFrame = frame;
         Bullet bullet = CreateBullet(target);
-        bullet.lifeTime = shootElapse2;
+        bullet.lifeTime = finalShootElapse;
         bullet.attack = finalAttack;
         float speedScale = IsSuper ? superShootRate : 1;
         bullet.speed = speedScale * bulletSpeed;
@@ -263,22 +263,22 @@ public class Weapon : Device
     protected virtual Bullet CreateBullet(Target target)
     {
         Bullet bullet = null;
-        Quaternion targetRo = targetRot;
+        Quaternion bulletRot = targetRot;
         if (!boolAutoAim)
         {
-            targetRo = targetRo * Quaternion.AngleAxis(gunPitch, Vector3.right);
+            bulletRot = bulletRot * Quaternion.AngleAxis(gunPitch, Vector3.right);
         }
 
         if (allBullet.Count > 0)
         {
             bullet = bulletCache.Count > 0 ? bulletCache.Dequeue() : allBullet[0];
             bullet.trans.position = GetPos();
-            bullet.trans.rotation = targetRo;
+            bullet.trans.rotation = bulletRot;
             bullet.enabled = true;
         }
         else
         {
-            bullet = Instantiate(bulletPrefab, GetPos(), targetRo) as Bullet;
+            bullet = Instantiate(bulletPrefab, GetPos(), bulletRot) as Bullet;
             allBullet.Add(bullet);
             if (combineInfor != null)
             {
@@ -315,7 +315,6 @@ public class Weapon : Device
         Vector3 forward = target.GetPos() - trans.position;
         if (forward.y > 0)
             forward.y = 0;
-        Quaternion rot = Quaternion.LookRotation(forward);
-        return rot;
+        return Quaternion.LookRotation(forward);
     }
 }
