@@ -66,9 +66,8 @@ public class ArmyUI : TweenPanel
         for(int i = 0 ; i < p.shipInfors.Count; i++)
         {
             var item = p.shipInfors[i];
-            var name = item.name;
 
-            dfControl panel = itemListPanel.Add(name, null);
+            dfControl panel = itemListPanel.Add(item.name, null);
             int index = i ;
             panel.Click += delegate
             { 
@@ -127,8 +126,7 @@ public class ArmyUI : TweenPanel
     {
         if (string.IsNullOrEmpty(ShipEditor.Instance.itemListPanel.focusName)) return;
 
-        var _btyes = ShipEditor.Instance.GetLocalShipBytes(true);
-        Net.TrySend(BE.New("addArmyShip").A("shipdata", _btyes).A("shipname", ShipEditor.Instance.itemListPanel.focusName));
+        Net.TrySend(BE.New("addArmyShip").A("shipdata", ShipEditor.Instance.GetLocalShipBytes(true)).A("shipname", ShipEditor.Instance.itemListPanel.focusName));
     }
 
     IEnumerator LaterRefreshShipPts(float time)
@@ -144,9 +142,9 @@ public class ArmyUI : TweenPanel
         if (myPlayer == null) return;
 
         IslandWorldPanel.Instance.batteryLabel.Text =
-            Mathf.FloorToInt(myPlayer.battery).ToString() + "/" + 10;
+            Mathf.FloorToInt(myPlayer.battery).ToString() + "/" + ArmyBase.maxBattery;
 
         ptsLabel.Text = myPlayer.armyPts.ToString();
-        ptsPercentSprite.FillAmount = (float)myPlayer.armyPts / (float)ArmyBase.GetPtsCapacity();
+        ptsPercentSprite.FillAmount = (float)myPlayer.armyPts / ArmyBase.GetPtsCapacity();
     }
 }

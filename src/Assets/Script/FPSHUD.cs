@@ -31,7 +31,7 @@ public class FPSHUD : MonoBehaviour
         float timeNow = Time.realtimeSinceStartup;
         if (timeNow > lastInterval + updateInterval)
         {
-            fps = (float)frames / (timeNow - lastInterval);
+            fps = frames / (timeNow - lastInterval);
             frames = 0;
             lastInterval = timeNow;
         }

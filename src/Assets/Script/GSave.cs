@@ -23,7 +23,7 @@ public class ArmyBase {
         return newpts;
     }
     public static int GetPtsCapacity() {
-        return 9000 * 2;
+        return GSet.islandShipPtCapacity * 2;
     }
 }
 

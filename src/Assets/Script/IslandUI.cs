@@ -32,8 +32,6 @@ public class IslandUI : TweenPanel
         };
     }
 
-    static Action js;
-
     public IslandBase focus;
 
     public override void Open()

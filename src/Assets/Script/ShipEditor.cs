@@ -31,13 +31,13 @@ public class ShipEditor : FileEditorPanel, EscapeHandler
             OnPlay();
         };
 
-        distanceSlider.ValueChanged += (delegate (dfControl o, float v)
+        distanceSlider.ValueChanged += delegate (dfControl o, float v)
         {
             if (!distanceSlider.IsVisible) return;
 
             focusShip.bestDistance = v;
             OnChangeDataInEditor();
-        });
+        };
     }
 
     public bool boolEnemy
@@ -47,7 +47,7 @@ public class ShipEditor : FileEditorPanel, EscapeHandler
         {
             m_BoolEnemy = value;
             folder = value ? "enemy" : "cargo";
-            BaseDesign.Instance.designPoints = value ? 0 : 1800;
+            BaseDesign.Instance.designPoints = value ? 0 : GSet.shipMaxDesignPoints;
 
             actionPanel.publishButton.IsVisible = !value;
             actionPanel.playButton.IsVisible = false;
@@ -102,8 +102,7 @@ public class ShipEditor : FileEditorPanel, EscapeHandler
     {
         BE be = BE.New("ship", focusShip.chunk.GetDatas().bytes).A("distance", focusShip.bestDistance);
 
-        var bytes = CommonUtility.Compress(be.SaveBytes());
-        CommonUtility.RemoteFileWrite(focusFile, bytes);
+        CommonUtility.RemoteFileWrite(focusFile, CommonUtility.Compress(be.SaveBytes()));
 
     }
 
@@ -183,13 +182,11 @@ public class ShipEditor : FileEditorPanel, EscapeHandler
 
         if (CommonUtility.RemoteFileExist(focusFile))
         {
-            {
-                byte[] bytes = CommonUtility.ReadCloudFile(focusFile );
-                bytes = CommonUtility.UnCompress(bytes);
-                BE be = new BE(bytes);
-                focusShip.LoadData(be);
-                distanceSlider.Value = focusShip.bestDistance;
-            }
+            byte[] bytes = CommonUtility.ReadCloudFile(focusFile );
+            bytes = CommonUtility.UnCompress(bytes);
+            BE be = new BE(bytes);
+            focusShip.LoadData(be);
+            distanceSlider.Value = focusShip.bestDistance;
         }
         else
         {

@@ -32,8 +32,7 @@ public class ToolBoxUI : MonoBehaviour {
                 followPos = mCube.chunk.trans.TransformPoint(new Vector3(mCube.x ,0,mCube.z));
                 xButton.IsVisible = mCube.topDevice != null;
                 rotSlider.IsVisible = mCube.topDevice && mCube.topDevice.boolCanRot;
-                var max = mCube.chunk.heightLimit;
-                upButton.IsVisible = mCube.height < max;
+                upButton.IsVisible = mCube.height < mCube.chunk.heightLimit;
 
                 if (value.topDevice)
                 {
@@ -74,7 +73,7 @@ public class ToolBoxUI : MonoBehaviour {
     {
         int x = (cube.x + 8), z = (cube.z + 8);
         var data = cube.GetData();
-        data.device = 255;
+        data.device = Device.noneDevice;
 
         if (customPanel) Destroy(customPanel.gameObject);
         customPanel = null;

@@ -139,7 +139,7 @@ public class BaseDesign : Panel,EscapeHandler{
 		partsCursor=Instantiate(cursorPrefab) as DesignCursor;
 		if(!isVillageMode)
 		{
-			grid.size=new Vector3(16,1,16);
+			grid.size=new Vector3(Chunk.chunkLength,1,Chunk.chunkLength);
 			grid.transform.parent=vehicle.trans;
 			grid.GetComponentInChildren<MeshRenderer>().enabled=true;
 			MapAnchor.Instance.transform.position=vehicle.trans.position;
@@ -160,7 +160,6 @@ public class BaseDesign : Panel,EscapeHandler{
 		base.Open();
 	}
 	public Action onQuitEdit;
-	static Action es;
 	#region EscapeHandler implementation
 	public bool OnEscape ()
 	{
@@ -221,10 +220,10 @@ public class BaseDesign : Panel,EscapeHandler{
 				Vector3 pos;
 				Vector3Int localPos;
 				bool boolSnapCube=SnapToShipPos(out cube,out pos,out localPos);
-				bool boolWithinCenterBase=villageMode?vehicle!=null:(localPos.x>=-8 &&
-				                                        localPos.x<=7
-				                                        && localPos.z>=-8 &&
-				                                        localPos.z<=7);
+				bool boolWithinCenterBase=villageMode?vehicle!=null:(localPos.x>=Chunk.FixedMin &&
+				                                        localPos.x<=Chunk.FixedMax
+				                                        && localPos.z>=Chunk.FixedMin &&
+				                                        localPos.z<=Chunk.FixedMax);
 				if(!vehicle)
 				{
 					return;
@@ -272,12 +271,11 @@ public class BaseDesign : Panel,EscapeHandler{
 						{
 							if(!boolDirty||TouchManager.Instance.Drag!=Vector2.zero)
 							{							
-								var nd=Device.none;
 								var topIndex=(byte)Mathf.Min(height,pressHeight+1);
 								var d=intrudeData;
-								if(d.height<topIndex||(d.height==topIndex&&d.device!=nd))
+								if(d.height<topIndex||(d.height==topIndex&&d.device!=Device.none))
 								{
-									d=new ChunkData.Data(topIndex,nd,0);
+									d=new ChunkData.Data(topIndex,Device.none,0);
 									EditDataAt(vehicle,localPos.x+8,localPos.z+8,d);
 								}
 							}
@@ -390,9 +388,9 @@ public class BaseDesign : Panel,EscapeHandler{
 		if(vehicle is Ship)
 		{
 			var centerData=vehicle.chunk.GetData(8,8);
-			if((centerData.height==0||centerData.device!=1))
+			if(centerData.height==0||centerData.device!=1)
 			{
-				centerData=new ChunkData.Data((byte)1,(byte)1,0);
+				centerData=new ChunkData.Data(1,1,0);
 				vehicle.DynamicChangeDataAt(8,8,centerData,true);
 			}
 			(vehicle as Ship).Validate(true);
@@ -458,12 +456,9 @@ public class BaseDesign : Panel,EscapeHandler{
 	    var rot=vehicle.trans.rotation;
 		for(int i=0;i<boundPosList.Count;i++)
 		{
-			Vector3 pos;
-			Transform plantGrid;
 			//Vector3(0,0,0)为船体的左下角
-			var matx=vehicle.trans.localToWorldMatrix;
-            pos=matx.MultiplyPoint3x4(new Vector3(boundPosList[i].x-8,-0.5f,boundPosList[i].y-8));
-			plantGrid=Instantiate (plantGridPrefab,pos,rot)as Transform;
+			var pos=vehicle.trans.localToWorldMatrix.MultiplyPoint3x4(new Vector3(boundPosList[i].x-8,-0.5f,boundPosList[i].y-8));
+			var plantGrid=Instantiate (plantGridPrefab,pos,rot)as Transform;
 			plantGridList.Add(plantGrid);
 		}
 	}
@@ -529,7 +524,7 @@ public class BaseDesign : Panel,EscapeHandler{
 			{
 				localPos.x=CommonUtility.FloorToInt(lp.x+0.5f);
 				localPos.z=CommonUtility.FloorToInt(lp.z+0.5f);
-				localPos.y=Mathf.CeilToInt(0);
+				localPos.y=0;
 				cube=vehicle.chunk.GetLocalPos(localPos.x,localPos.z);
 			}
 			pos=vehicle.trans.localToWorldMatrix.MultiplyPoint3x4(new Vector3(localPos.x,localPos.y,localPos.z));

@@ -4,23 +4,23 @@ using System.Collections.Generic;
 public class ShipChunkValidator : MonoBehaviour {
 	public static List<Cube> GetSeperateCubes(Ship ship)
 	{
-		var baseCubes=new List<Cube>();
+		var seperatedCubes=new List<Cube>();
 		if(!ship.core)
-			return baseCubes;
-		var flags=new bool[16,16];
+			return seperatedCubes;
+		var flags=new bool[Chunk.chunkLength,Chunk.chunkLength];
 		Check(ship.core.posX+8,ship.core.posZ+8,ref flags,ship.chunk);
 		foreach(var i in ship.chunk.cubeList)
 		{
 			if(!flags[i.x+8,i.z+8])
 			{
-				baseCubes.Add(i);
+				seperatedCubes.Add(i);
 			}
 		}
-		return baseCubes;
+		return seperatedCubes;
 	}
 	static void Check(int x,int z,ref bool[,] flags,Chunk chunk)
 	{
-		if(x<0||x>=16||z<0||z>=16)
+		if(x<0||x>=Chunk.chunkLength||z<0||z>=Chunk.chunkLength)
 			return;
 		if(flags[x,z]||chunk.GetAtIndex(x,z)==null)
 			return;

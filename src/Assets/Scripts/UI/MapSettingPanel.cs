@@ -13,8 +13,8 @@ public class MapSettingPanel : Panel,EscapeHandler
         Instance = this;
         width = height = 4;
         Refresh();
-        widthTextBox.TextChanged += (param1, text) => OnChangeWidth(text);
-        heightTextBox.TextChanged += (param1, text) => OnChangeHeight(text);
+        widthTextBox.TextChanged += (control, text) => OnChangeWidth(text);
+        heightTextBox.TextChanged += (control, text) => OnChangeHeight(text);
         okButton.Click += (obj, e) =>
         {
             MapData.Instance.SetRange(width, height, null);

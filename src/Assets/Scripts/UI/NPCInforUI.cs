@@ -21,10 +21,10 @@ public class NPCInforUI : MonoBehaviour
             SelectShip();
         };
 
-        numTextBox.TextChanged += (param1,text) => OnChangeNum(text);
-        maxTextBox.TextChanged += (param1, text) => OnChangeMax(text);
-        waveTextBox.TextChanged += (param1, text) => OnChangeWave(text);
-        aiDropdown.SelectedIndexChanged += (param1, index) => OnSelectAI(index);
+        numTextBox.TextChanged += (control, text) => OnChangeNum(text);
+        maxTextBox.TextChanged += (control, text) => OnChangeMax(text);
+        waveTextBox.TextChanged += (control, text) => OnChangeWave(text);
+        aiDropdown.SelectedIndexChanged += (control, index) => OnSelectAI(index);
     }
 
     void OnSelectAI(int index)
