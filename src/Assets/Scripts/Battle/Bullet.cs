@@ -109,7 +109,7 @@ public class Bullet : BasicComponent{
 				return;
 			}
 			var pos = (other is CapsuleCollider) ? (other as CapsuleCollider).center : (other as BoxCollider).center;
-			var cube = v.chunk.GetAtIndex((int)(pos.x - -8), (int)(pos.z - -8)); 
+			var cube = v.chunk.GetAtIndex((int)(pos.x - Chunk.FixedMin), (int)(pos.z - Chunk.FixedMin)); 
 			if (cube != null) {
 				Attack(cube, trans.position);
 			}

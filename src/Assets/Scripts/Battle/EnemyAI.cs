@@ -79,8 +79,7 @@ public class EnemyAI : MonoBehaviour {
 			if(vehicle.team == ship.team){
 				continue;
 			}
-			var target = device.body;
-			focusEnemy = target;
+			focusEnemy = device.body;
 			break;
 		}
 	}

@@ -19,10 +19,10 @@ public class NormalTarget : Target{
 		Health -= point;
 		lastHitTime = Time.time;
 		if(Health <= 0 && attacker != null && attacker.vehicle && attacker.vehicle.CanChangeOtherData(this.vehicle)) {
-			var chunkData = vehicle.chunk.GetData(device.posX - -8, device.posZ - -8);
-			chunkData.device = (byte)(0xff);
-			vehicle.DynamicChangeDataAt(device.posX - -8, device.posZ - -8, chunkData, false);
-			vehicle.NotifyChangeData(device.posX - -8, device.posZ - -8, chunkData);
+			var chunkData = vehicle.chunk.GetData(device.posX - Chunk.FixedMin, device.posZ - Chunk.FixedMin);
+			chunkData.device = Device.noneDevice;
+			vehicle.DynamicChangeDataAt(device.posX - Chunk.FixedMin, device.posZ - Chunk.FixedMin, chunkData, false);
+			vehicle.NotifyChangeData(device.posX - Chunk.FixedMin, device.posZ - Chunk.FixedMin, chunkData);
 		}
 		if(onHit != null){
 			return onHit(point, attacker);

@@ -64,7 +64,6 @@ public class AutoPlayMode : PlayMode
         };
     }
 
-    static Action fs;
     int[] shipNums = new int[2];
     protected override void Fight()
     {
@@ -76,25 +75,24 @@ public class AutoPlayMode : PlayMode
             {
                 Vector3 pos = pb.trans.position;
                 pos.y = BattlePrefab.Instance.defaultShipHeight;
-                Ship Ship = null;
+                Ship ship = null;
                 if (k == 0)
                 {
-                    Ship = ShipEditor.Instance.LoadBattleShip(pos);
+                    ship = ShipEditor.Instance.LoadBattleShip(pos);
                 }
                 else
                 {
-                    Ship = Instantiate(CommonPrefab.Instance.Ship_prefab) as Ship;
-                    BE e = new BE(enemyBytes);
-                    Ship.LoadData(e);
-                    Ship.position = pos;
-                    BattleManager.Instance.AddShip(Ship);
+                    ship = Instantiate(CommonPrefab.Instance.Ship_prefab) as Ship;
+                    ship.LoadData(new BE(enemyBytes));
+                    ship.position = pos;
+                    BattleManager.Instance.AddShip(ship);
                 }
 
-                Ship.team = (Vehicle.Team)k;
+                ship.team = (Vehicle.Team)k;
 
-                Ship.gameObject.AddComponent<EnemyAI>();
+                ship.gameObject.AddComponent<EnemyAI>();
                 int team = k;
-                Ship.onDie += () =>
+                ship.onDie += () =>
                 {
                     shipNums[team]--;
                     if (shipNums[team] <= 0)
@@ -141,8 +139,7 @@ public class AutoPlayMode : PlayMode
         {
             tmpEnemyShip = Instantiate(CommonPrefab.Instance.Ship_prefab) as Ship;
         }
-        BE e = new BE(bytes);
-        tmpEnemyShip.LoadData(e);
+        tmpEnemyShip.LoadData(new BE(bytes));
         tmpEnemyShip.position = new Vector3(0, BattlePrefab.Instance.defaultShipHeight, 0);
     }
 

@@ -50,7 +50,7 @@ public class IslandPlayMode : PlayMode
         base.Open(mapData);
 		label.Text = string.Empty;
 		boolWin = false;
-		islandDefence = 9000;
+		islandDefence = GSet.islandShipPtCapacity;
 		island = toIsland;
 		for(int t=0;t<2;t++)
 		{
@@ -92,22 +92,21 @@ public class IslandPlayMode : PlayMode
 			liveShips[t] = new List<Ship>();
 			shipInfors[t] = new List<ShipInfor>();
 			int playerID = island.armyList[s];
-			IslandPlayer good = IslandPlayerManager.Instance.Get(playerID);
+			IslandPlayer defender = IslandPlayerManager.Instance.Get(playerID);
 			
-			if(good == null)
+			if(defender == null)
 			{
 				Debug.LogError("cant find playerid:" + playerID);
 				continue;
 			}
 			
-			players[t] = good;
+			players[t] = defender;
 			
-			FillShipInfors(good);
+			FillShipInfors(defender);
 			
 			for(int i =0;i<maxShipNum;i++)
 			{
-				bool boolOk = Generate(t);
-				if(!boolOk)
+				if(!Generate(t))
 				{
 					break;
 				}
@@ -118,30 +117,29 @@ public class IslandPlayMode : PlayMode
 			}
 			else
 			{
-				Debug.Log(good.nickname + " 没有兵力跳过");
+				Debug.Log(defender.nickname + " 没有兵力跳过");
 			}
 		}
 		if(liveShips[1].Count <=0)
 		{
 			if(islandDefence>0)
 			{
-				IslandPlayer good = IslandPlayerManager.Instance.Get(island.playerID);
+				IslandPlayer defender = IslandPlayerManager.Instance.Get(island.playerID);
 				
-				players[1] = good;
+				players[1] = defender;
 				
-				FillShipInfors(good);
+				FillShipInfors(defender);
 				
 				for(int i =0;i<maxShipNum;i++)
 				{
-					bool boolOk = Generate(1,true);
-					if(!boolOk)
+					if(!Generate(1,true))
 					{
 						if(liveShips[1].Count <=0)
 							LackPts(1);
 						return;
 					}
 				}
-				print("动用岛屿自身防御 " + good.nickname);
+				print("动用岛屿自身防御 " + defender.nickname);
 			}
 			else
 			{
@@ -224,8 +222,7 @@ public class IslandPlayMode : PlayMode
 		}
 		for(int i =0;i<maxShipNum;i++)
 		{
-			bool boolOk = Generate(0);
-			if(!boolOk)
+			if(!Generate(0))
 			{
 				break;
 			}
@@ -279,8 +276,7 @@ public class IslandPlayMode : PlayMode
 		
 		Ship ship = Instantiate(CommonPrefab.Instance.Ship_prefab) as Ship;
 
-        BE be = si.be;
-		ship.LoadData(be);
+		ship.LoadData(si.be);
 		ship.position = p;
 		BattleManager.Instance.AddShip(ship);
 		liveShips[team].Add(ship);

@@ -125,7 +125,7 @@ public class PlayMode : MonoBehaviour,EscapeHandler {
 
 	IEnumerator NetUpdate(){
 		
-		yield return new WaitForSeconds(0.1f);
+		yield return new WaitForSeconds(GSet.syncElapse);
 		try
 		{
 			List<Ship> ships = BattleManager.Instance.ships;

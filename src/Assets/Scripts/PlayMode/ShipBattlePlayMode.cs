@@ -189,8 +189,7 @@ public class ShipBattlePlayMode : PlayMode
 		ship.position = oriShipPos;
 		ship.rotationY = oriShipDir;
 		ChunkData standard = new ChunkData();
-		ChunkData.Data data;
-		data = new ChunkData.Data();
+		ChunkData.Data data = new ChunkData.Data();
 		data.height = 1;
 		data.device = 1;
 		standard.Set(8,8,data);

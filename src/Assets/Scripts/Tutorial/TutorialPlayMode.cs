@@ -38,7 +38,7 @@ public class TutorialPlayMode : PlayMode
         gameObject.SetActive(false);
 
         Instance = this;
-        fightButton.Click += (dfControl param1, dfMouseEventArgs param2) =>
+        fightButton.Click += (dfControl control, dfMouseEventArgs mouseEvent) =>
         {
             fightButton.IsVisible = false;
             BaseDesign.Instance.Close();
@@ -137,7 +137,7 @@ public class TutorialPlayMode : PlayMode
             guid_dragtoolbox.IsVisible = false;
             guid_heightdesc.IsVisible = true;
             
-            ToolBoxUI.Instance.upButton.Click += (dfControl param1, dfMouseEventArgs param2) =>
+            ToolBoxUI.Instance.upButton.Click += (dfControl control, dfMouseEventArgs mouseEvent) =>
             {
                 Next(index + 1);
             };
@@ -410,22 +410,20 @@ public class TutorialPlayMode : PlayMode
 
     void CreatePlayerShip()
     {
+        mainShip = GameObject.Instantiate(CommonPrefab.Instance.Ship_prefab) as Ship;
+        var ta = Resources.Load("enemy/default") as TextAsset;
+        var be = new BE(CommonUtility.UnCompress(ta.bytes));
+        mainShip.LoadData(be);
+        mainShip.position = new Vector3(16, BattlePrefab.Instance.defaultShipHeight, 0);
+        mainShip.team = Vehicle.Team.Blue;
+        mainShip.boolMeshCollider = true;
+        BattleManager.Instance.AddShip(mainShip);
+        mainShip.onDie += () =>
         {
-            mainShip = GameObject.Instantiate(CommonPrefab.Instance.Ship_prefab) as Ship;
-            var ta = Resources.Load("enemy/default") as TextAsset;
-            var be = new BE(CommonUtility.UnCompress(ta.bytes));
-            mainShip.LoadData(be);
-            mainShip.position = new Vector3(16, BattlePrefab.Instance.defaultShipHeight, 0);
-            mainShip.team = Vehicle.Team.Blue;
-            mainShip.boolMeshCollider = true;
-            BattleManager.Instance.AddShip(mainShip);
-            mainShip.onDie += () =>
-            {
-                Debug.Log("onDie");
-                CreatePlayerShip();
-                Retry();
-            };
-        }
+            Debug.Log("onDie");
+            CreatePlayerShip();
+            Retry();
+        };
     }
 
     void Retry()
