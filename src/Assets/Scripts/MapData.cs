@@ -2,19 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-public class GSet {
-    public const int ChunkFixedWidth = 16;
-
-    public const float syncElapse = 0.1f;
-
-    public const float islandShipPtsAddRate = 1f;
-    public const int shipMaxDesignPoints = 1800;
-    public const int islandShipPtCapacity = 9000;
-
-    public const float capturePointMax = 1800;
-
-}
-
 // 地图：由Terrain区块（每块16*16方块）组成的网格
 public class MapData : MonoBehaviour {
     public static MapData Instance { get; private set; }
