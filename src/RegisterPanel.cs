@@ -113,8 +113,8 @@ public class RegisterPanel : Panel
 
 	bool IsPW(string input)
 	{
-		var MatchEmailPattern = @"^[a-zA-Z]\w{5,17}$";
-		Regex rx = new Regex(MatchEmailPattern);
+		var MatchPasswordPattern = @"^[a-zA-Z]\w{5,17}$";
+		Regex rx = new Regex(MatchPasswordPattern);
 		return rx.IsMatch(input);
 	}
 

@@ -101,7 +101,7 @@ public class RemoteFileView : MonoBehaviour, EscapeHandler
 	void OnSteamUGCQueryCompleted_t(SteamUGCQueryCompleted_t response, bool bIOFailure)
 	{
 		SteamUGCDetails_t details = new SteamUGCDetails_t();
-		itemListPanel.PageNum = Mathf.CeilToInt((float)response.m_unTotalMatchingResults / 50f);
+		itemListPanel.PageNum = Mathf.CeilToInt(response.m_unTotalMatchingResults / 50f);
 		for(uint i = 0 ; i < response.m_unNumResultsReturned ; ++i)
 		{
 			SteamUGC.GetQueryUGCResult(response.m_handle, i, out details);

@@ -62,7 +62,6 @@ public class RichTextTooltip : MonoBehaviour
         if (!target)
             return;
 		var vec = uiCamera.WorldToScreenPoint(target.position);
-		var pos = panel.GetManager().ScreenToGui(new Vector2(vec.x, vec.y));
-		panel.RelativePosition = pos;
+		panel.RelativePosition = panel.GetManager().ScreenToGui(new Vector2(vec.x, vec.y));
 	}
 }

@@ -39,9 +39,9 @@ public class ShopPanel : Panel
 		var sonNum = be.GetSonNum();
 		for(int i = 0 ; i < sonNum ; ++i)
 		{
-			var son = be.GetSon(i);
+			be.GetSon(i);
 			
-			var storeItem = (Instantiate(storeItemPrefab) as StoreItem);
+			var storeItem = Instantiate(storeItemPrefab) as StoreItem;
 
 			{
 				var costType = "";

@@ -43,7 +43,7 @@ public class Translator : MonoBehaviour
 					try
 					{
 						var attributes = n.Attributes;
-						if(langs[0].ContainsKey(n.Name))
+						if(langs[(int)Lang.en].ContainsKey(n.Name))
 							throw new System.Exception("same trans name:" + n.Name);
 						langs[(int)Lang.en][n.Name] = attributes["en"].Value;
 						langs[(int)Lang.cn][n.Name] = attributes["cn"].Value;

@@ -15,21 +15,21 @@ public class AnimButton : MonoBehaviour
         control.Pivot = dfPivotPoint.MiddleCenter;
         startV = control.Size;
         endV = control.Size * pressScaleRate;
-        control.MouseDown += (dfControl, e) =>
+        control.MouseDown += (sender, e) =>
         {
             AudioManager.Instance.PlayOneShot(AudioManager.Instance.buttonClick);
         };
 
-        control.MouseUp += (dfControl, e) =>
+        control.MouseUp += (sender, e) =>
         {
         };
 
-        control.MouseEnter += (dfControl, e) =>
+        control.MouseEnter += (sender, e) =>
         {
             control.Size = endV;
         };
 
-        control.MouseLeave += (dfControl, e) =>
+        control.MouseLeave += (sender, e) =>
         {
             control.Size = startV;
         };

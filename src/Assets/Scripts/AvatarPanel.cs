@@ -55,9 +55,9 @@ public class AvatarPanel : Panel, EscapeHandler {
         palette.MouseDown += delegate(dfControl control, dfMouseEventArgs e)
         {
             Vector2 uv = GetUV(palette);
-            Texture2D tex = palette.Texture as Texture2D;
+            Texture2D paletteTex = palette.Texture as Texture2D;
             focusColor =
-                tex.GetPixel((int)( uv.x * palette.Texture.width),
+                paletteTex.GetPixel((int)( uv.x * palette.Texture.width),
                              (int) (uv.y * palette.Texture.height));
         };
         resetButton.Click += delegate { LoadSteamAvatar(); };
@@ -66,7 +66,7 @@ public class AvatarPanel : Panel, EscapeHandler {
     void LoadSteamAvatar()
     {
         int id = SteamFriends.GetSmallFriendAvatar(SteamUser.GetSteamID());
-        uint size = 32 * 32 * 4; 
+        uint size = texSize * texSize * 4; 
         byte[] buff = new byte[size];
         SteamUtils.GetImageRGBA(id, buff, (int)size);
         for (int x = 0; x < texSize; ++x)
@@ -112,13 +112,12 @@ public class AvatarPanel : Panel, EscapeHandler {
 
     void OnDownload(string filename)
     {
-        byte[] buff = File.ReadAllBytes(filename);
-        tex.LoadImage(buff);
+        tex.LoadImage(File.ReadAllBytes(filename));
     }
 
     Vector2 GetUV(dfTextureSprite ui)
     {
-        Vector2 localPos = (ui.GetManager().ScreenToGui(TouchManager.Instance.currentPos));
+        Vector2 localPos = ui.GetManager().ScreenToGui(TouchManager.Instance.currentPos);
         Vector2 relative = localPos -
                            new Vector2(ui.Parent.RelativePosition.x + ui.RelativePosition.x,
                                        ui.Parent.RelativePosition.y + ui.RelativePosition.y);
@@ -130,7 +129,7 @@ public class AvatarPanel : Panel, EscapeHandler {
         if (dfInputManager.ControlUnderMouse == bigSprite && TouchManager.Instance.boolHold)
         {
             Vector2 uv = GetUV(bigSprite);
-            tex.SetPixel((int)(uv.x * 32), (int)(uv.y * 32), focusColor);
+            tex.SetPixel((int)(uv.x * texSize), (int)(uv.y * texSize), focusColor);
             tex.Apply();
             saveTask.boolDirty = true;
         }

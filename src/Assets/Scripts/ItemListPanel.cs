@@ -29,8 +29,7 @@ public class ItemListPanel : TweenPanel {
 
     public static ItemListPanel CreateInstance()
     {
-        dfControl d = null;
-        d = GameObject.Find("/UIRoot").GetComponent<dfGUIManager>().AddPrefab(BattlePrefab.Instance.itemListPanelPrefab);
+        dfControl d = GameObject.Find("/UIRoot").GetComponent<dfGUIManager>().AddPrefab(BattlePrefab.Instance.itemListPanelPrefab);
         d.PerformLayout();
         return d.GetComponent<ItemListPanel>();
     }

@@ -19,8 +19,7 @@ public class MailPanel : Panel, EscapeHandler
         filename = CommonPrefab.dataPath + "/mail.be";
         if (File.Exists(filename))
         {
-            BE be = BE.Load(filename);
-            Load(be);
+            Load(BE.Load(filename));
         }
     }
 

@@ -184,8 +184,7 @@ public class SettingPanel : Panel,EscapeHandler
         be.A("colorcorrection", ColorCorrection);
         be.A("shadow", Shadow);
         be.A("volume", Volume);
-        byte[] bytes = be.SaveBytes();
-        CommonUtility.RemoteFileWrite("setting.bytes", bytes);
+        CommonUtility.RemoteFileWrite("setting.bytes", be.SaveBytes());
     }
 
     public bool OnEscape()

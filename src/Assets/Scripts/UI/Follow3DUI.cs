@@ -23,7 +23,6 @@ public class Follow3DUI : MonoBehaviour
         }
         var pos = Camera.main.WorldToScreenPoint(attach.position + offset);
         ui.IsVisible = pos.z > 0;
-        var posf = ui.GetManager().ScreenToGui(new Vector2(pos.x, pos.y));
-        ui.RelativePosition = posf;
+        ui.RelativePosition = ui.GetManager().ScreenToGui(new Vector2(pos.x, pos.y));
 	}
 }

@@ -17,7 +17,7 @@ public class Joystick : MonoBehaviour
         Instance = this;
         manager = touchArea.GetManager();
 
-        touchArea.MouseDown += (conl, e) => 
+        touchArea.MouseDown += (control, e) => 
         {
             back.IsVisible = true;
             pressPos = e.Position;
@@ -40,7 +40,7 @@ public class Joystick : MonoBehaviour
             }
         };
 
-        touchArea.MouseUp += (e, c) => 
+        touchArea.MouseUp += (control, e) => 
         {
             back.IsVisible = false;
             move = Vector2.zero;

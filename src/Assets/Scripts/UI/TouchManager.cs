@@ -126,7 +126,7 @@ public class TouchManager : MonoBehaviour
             if (Input.GetMouseButton(0))
             {
                 boolDraged = true;
-                Drag = new Vector2(mousePos.x, mousePos.y) - lastPos;
+                Drag = mousePos - lastPos;
             }
         }
 

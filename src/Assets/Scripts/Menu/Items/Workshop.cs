@@ -82,7 +82,7 @@ public class Workshop : Panel, EscapeHandler
 		ugcDetails = new SteamUGCDetails_t();
 		for( uint UGCIndex = 0; UGCIndex < response.m_unNumResultsReturned; ++UGCIndex )
 		{
-			var ret = SteamUGC.GetQueryUGCResult(response.m_handle, UGCIndex, out ugcDetails);
+			SteamUGC.GetQueryUGCResult(response.m_handle, UGCIndex, out ugcDetails);
 			Debug.Log("detail:"+ugcDetails.m_pchFileName);
 		}
 		SteamUGC.ReleaseQueryUGCRequest(response.m_handle);
