@@ -4,7 +4,6 @@ public class IslandMsgHandler : MonoBehaviour {
     bool firstOpenIslands = true;
 
     static System.Action taskAfterLogin;
-    static System.Action<BE,bool> ez;
 
     void Awake () {
 
@@ -27,11 +26,11 @@ public class IslandMsgHandler : MonoBehaviour {
         int num = be.GetSonNum();
         for (int i = 0; i < num; i++) {
             be.GetSon(i);
-            IslandBase mi = ReadIsland(be);
-            IslandPlayerManager.Instance.Request(mi.playerID);
+            IslandBase island = ReadIsland(be);
+            IslandPlayerManager.Instance.Request(island.playerID);
             be.ToParent();
 
-            IslandWorldPanel.Instance.Add(mi);
+            IslandWorldPanel.Instance.Add(island);
         }
         if (firstOpenIslands) {
             IslandPlayerManager.Instance.RequestAll();
@@ -89,12 +88,12 @@ public class IslandMsgHandler : MonoBehaviour {
         island.capturePoint = capturePoint;
         //import ships
         be.FindNode("army", true);
-        int skyshipnum = be.GetSonNum();
-        for(int i= 0; i< skyshipnum; i++) {
+        int armyNum = be.GetSonNum();
+        for(int i= 0; i< armyNum; i++) {
             be.GetSon(i);
-            int saveid;
-            be.Read(out saveid);
-            island.armyList.Add(saveid);
+            int playerID;
+            be.Read(out playerID);
+            island.armyList.Add(playerID);
             be.ToParent();
         }
         be.ToParent();

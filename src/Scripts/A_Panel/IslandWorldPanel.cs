@@ -86,8 +86,7 @@ public class IslandWorldPanel : Panel,EscapeHandler
         {
             TalkPanel.Instance.ShowBox(true);
         };
-        var tooltip = batteryLabel.Parent;
-        tooltip.Tooltip += " +" + 10 + "/Day";
+        batteryLabel.Parent.Tooltip += " +" + 10 + "/Day";
         this.layerMask = 1 << LayerMask.NameToLayer("Terrain") | 1 << LayerMask.NameToLayer("Default");
         TalkPanel.Instance.OnInput+= OnInputWord;
     }
@@ -107,13 +106,11 @@ public class IslandWorldPanel : Panel,EscapeHandler
         islandList.Clear();
 
         var tmpRect = IslandAnchor.Instance.rangeRect;
-        float f = float.MaxValue;
 
-        tmpRect.yMin = f;
-        tmpRect.xMin = f;
-        f = float.MinValue;
-        tmpRect.yMax = f;
-        tmpRect.xMax = f;
+        tmpRect.yMin = float.MaxValue;
+        tmpRect.xMin = float.MaxValue;
+        tmpRect.yMax = float.MinValue;
+        tmpRect.xMax = float.MinValue;
         IslandAnchor.Instance.rangeRect = tmpRect;
     }
 

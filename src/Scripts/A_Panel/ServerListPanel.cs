@@ -194,8 +194,7 @@ public class ServerListPanel : Panel,EscapeHandler
             if (fileInfo.LastWriteTimeUtc == ugcUpdateTime)
             {
                 Debug.Log("直接使用已有地图");
-                var tmpData = File.ReadAllBytes(tmpFileName);
-                this.mapBytes = tmpData;
+                this.mapBytes = File.ReadAllBytes(tmpFileName);
                 EnterRoom();
                 return;
             }

@@ -27,7 +27,7 @@ public class IslandPlayer
             return m_Battery;
         }
         set {
-            m_Battery = Mathf.Clamp(value, 0, 10); 
+            m_Battery = Mathf.Clamp(value, 0, ArmyBase.maxBattery); 
             batteryTime = DateTime.UtcNow; 
         }
     }
@@ -91,8 +91,7 @@ public class IslandPlayer
     {
         if (cachedRequests.Count > 0)
         {
-            var be = cachedRequests.Dequeue();
-            Net.TrySend(be);
+            Net.TrySend(cachedRequests.Dequeue());
         }
         else if (downloadingRequestNum > 0)
         {

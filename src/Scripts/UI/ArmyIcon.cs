@@ -58,7 +58,7 @@ public class ArmyIcon : MonoBehaviour {
 	void RefreshPts()
 	{
 		int nowPts = player.armyPts;
-		float ratio = (float)nowPts / (float)ArmyBase.GetPtsCapacity();
+		float ratio = (float)nowPts / ArmyBase.GetPtsCapacity();
 		percentSprite.localScale = new Vector3(ratio,1,1);
 		percentSprite.localPosition = new Vector3(-(1-ratio)/2,0,-0.1f);
 	}
