@@ -93,8 +93,6 @@ public class PlayerMsgHandler : MonoBehaviour
         return player;
     }
 
-    static System.Action fn;
-
     void _leaderBoard(BE be)
     {
         LeaderBoard.Instance.Clear();

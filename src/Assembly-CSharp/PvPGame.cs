@@ -97,7 +97,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
-                writer.Write((byte)6);
+                writer.Write((byte)NetCommon.CustomMessageIDTypes.talk);
                 writer.Write(msg);
                 BroadCast(stream.ToArray(), EP2PSend.k_EP2PSendReliable);
             }
@@ -238,7 +238,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
             case EChatMemberStateChange.k_EChatMemberStateChangeLeft:
             case EChatMemberStateChange.k_EChatMemberStateChangeDisconnected:
                 {
-                    PvPPlayer player = GetPlayer((ulong)response.m_ulSteamIDUserChanged);
+                    PvPPlayer player = GetPlayer(response.m_ulSteamIDUserChanged);
                     if (player != null)
                     {
                         if (player.ship)
@@ -274,8 +274,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         BE msg = BE.New("PlayerInfor", myTeam).A("kill", localPlayer.kill).A("die", localPlayer.die);
         if (localPlayer.ship)
         {
-            byte[] shipBytes = localPlayer.ship.chunk.GetDatas().bytes;
-            msg.A("shipdata", shipBytes);
+            msg.A("shipdata", localPlayer.ship.chunk.GetDatas().bytes);
         }
 
         var fileBytes = AvatarPanel.Instance.GetFileBytes();
@@ -290,12 +289,12 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
-                writer.Write((byte)0);
+                writer.Write((byte)NetCommon.CustomMessageIDTypes.BE);
                 byte[] bytes = be.SaveBytes();
                 writer.Write((uint)bytes.Length);
                 writer.Write(bytes);
-                byte[] bytes2 = stream.ToArray();
-                SteamNetworking.SendP2PPacket(steamID, bytes2, (uint)bytes2.Length, EP2PSend.k_EP2PSendReliable, 0);
+                byte[] packet = stream.ToArray();
+                SteamNetworking.SendP2PPacket(steamID, packet, (uint)packet.Length, EP2PSend.k_EP2PSendReliable, 0);
             }
         }
     }
@@ -398,7 +397,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
-                writer.Write((byte)0);
+                writer.Write((byte)NetCommon.CustomMessageIDTypes.BE);
                 byte[] bytes = be.SaveBytes();
                 writer.Write((uint)bytes.Length);
                 writer.Write(bytes);
@@ -455,12 +454,11 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
-                writer.Write((byte)3);
+                writer.Write((byte)NetCommon.CustomMessageIDTypes.editShip);
                 writer.Write((ulong)ship.player.steamID);
                 writer.Write((byte)ix);
                 writer.Write((byte)iz);
-                byte[] bytes = d.GetBytes();
-                writer.Write(bytes);
+                writer.Write(d.GetBytes());
                 BroadCast(stream.ToArray());
             }
         }
@@ -472,13 +470,12 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
-                writer.Write((byte)4);
+                writer.Write((byte)NetCommon.CustomMessageIDTypes.editTerrain);
                 writer.Write((sbyte)terrain.idX);
                 writer.Write((sbyte)terrain.idZ);
                 writer.Write((byte)ix);
                 writer.Write((byte)iz);
-                byte[] bytes = d.GetBytes();
-                writer.Write(bytes);
+                writer.Write(d.GetBytes());
                 BroadCast(stream.ToArray());
             }
         }
@@ -490,7 +487,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
         {
             using (BinaryWriter writer = new BinaryWriter(stream))
             {
-                writer.Write((byte)5);
+                writer.Write((byte)NetCommon.CustomMessageIDTypes.super);
                 writer.Write(typeIndex);
                 BroadCast(stream.ToArray());
             }
@@ -499,7 +496,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
 
     IEnumerator SyncNet()
     {
-        yield return new WaitForSeconds(0.1f);
+        yield return new WaitForSeconds(GSet.syncElapse);
         if (localShip && !localShip.boolDead)
         {
             using (MemoryStream stream = new MemoryStream())
@@ -508,7 +505,7 @@ public class PvPGame : MonoBehaviour, EscapeHandler {
                 {
                     localShip.NetFire = TouchManager.Instance.boolHold;
                     localShip.NetUpdate();
-                    writer.Write((byte)2);
+                    writer.Write((byte)NetCommon.CustomMessageIDTypes.pos);
                     writer.Write(localShip.NetFrame++);
                     writer.Write(localShip.NetFire);
                     writer.Write(localShip.position.x);

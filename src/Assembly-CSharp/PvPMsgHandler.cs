@@ -19,13 +19,13 @@ public class PvPMsgHandler
     public void ResolveNetMessage(NetIncomingMessage im)
     {
         byte b = im.ReadByte();
-        int type = (int)b;
+        int type = b;
         if (type >= funcList.Length)
         {
             UnityEngine.Debug.LogError("未知消息:" + b);
             return;
         }
-        if (type != 0)
+        if (type != (int)NetCommon.CustomMessageIDTypes.BE)
         {
             UnityEngine.Debug.LogError("index " + type);
             return;

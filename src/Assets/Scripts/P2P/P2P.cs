@@ -140,10 +140,10 @@ public class P2P : MonoBehaviour {
         Debug.Log("_NewPlayer " + SteamFriends.GetFriendPersonaName(steamID));
         byte team;
         be.Read(out team);
-        byte[] avatarRGBA = null;
-        be.ReadSon("avatar", ref avatarRGBA, false);
+        byte[] avatar = null;
+        be.ReadSon("avatar", ref avatar, false);
 
-        PvPGame.Instance.AddPlayer(team, steamID, avatarRGBA);
+        PvPGame.Instance.AddPlayer(team, steamID, avatar);
         PvPGame.Instance.RefreshTeamUI();
     }
 
@@ -154,9 +154,9 @@ public class P2P : MonoBehaviour {
 
         byte team;
         be.Read(out team);
-        byte[] avatarRGBA = null;
-        be.ReadSon("avatar", ref avatarRGBA, false);
-        PvPPlayer newp = PvPGame.Instance.AddPlayer(team, steamID, avatarRGBA);
+        byte[] avatar = null;
+        be.ReadSon("avatar", ref avatar, false);
+        PvPPlayer newp = PvPGame.Instance.AddPlayer(team, steamID, avatar);
 
 
         be.ReadSon("kill", ref newp.kill, true);
@@ -183,26 +183,26 @@ public class P2P : MonoBehaviour {
         byte[] shipdata;
         be.Read(out shipdata);
 
-        PvPPlayer newp = PvPGame.Instance.GetPlayer((ulong)steamID);
-        if (newp != null) {
-            PvPGame.Instance.ChangeShip(newp, shipdata);
-            newp.ship.IsRemoteControl = true;
+        PvPPlayer player = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (player != null) {
+            PvPGame.Instance.ChangeShip(player, shipdata);
+            player.ship.IsRemoteControl = true;
         }
     }
 
     void _killed(CSteamID steamID, BE be) {
-        PvPPlayer newp = PvPGame.Instance.GetPlayer((ulong)steamID);
-        if (newp == null)
+        PvPPlayer player = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (player == null)
             return;
 
-        newp.ship.Die();
-        be.Read(out newp.die);
+        player.ship.Die();
+        be.Read(out player.die);
 
         ulong killerid = 0;
         if (be.ReadSon("killer", ref killerid, false)) {
-            PvPPlayer newk = PvPGame.Instance.GetPlayer(killerid);
-            if (newk != null)
-                be.ReadSon("kill", ref newk.kill, true);
+            PvPPlayer killer = PvPGame.Instance.GetPlayer(killerid);
+            if (killer != null)
+                be.ReadSon("kill", ref killer.kill, true);
         }
         PvPGame.Instance.RefreshTeamUI();
     }
@@ -210,24 +210,23 @@ public class P2P : MonoBehaviour {
     void ResolvePosMessage(CSteamID steamID, BinaryReader im) {
         if (!PvPGame.Instance)
             return;
-        PvPPlayer newp = PvPGame.Instance.GetPlayer((ulong)steamID);
-        Ship ship = null;
-        if (newp == null) return;
-        ship = newp.ship;
+        PvPPlayer player = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (player == null) return;
+        Ship ship = player.ship;
 
         int NetFrame = im.ReadInt32();
         bool NetFire = im.ReadBoolean();
 
-        newp.pos.x = im.ReadSingle();
-        newp.pos.y = im.ReadSingle();
-        newp.pos.z = im.ReadSingle();
-        newp.rotY = im.ReadSingle();
+        player.pos.x = im.ReadSingle();
+        player.pos.y = im.ReadSingle();
+        player.pos.z = im.ReadSingle();
+        player.rotY = im.ReadSingle();
         if (ship && ship.IsRemoteControl) {
-            if (Mathf.Abs(ship.trans.position.x - newp.pos.x) > 10
-                || Mathf.Abs(ship.trans.position.z - newp.pos.z) > 10
-                || Mathf.Abs(ship.trans.position.y - newp.pos.y) > 0.1f) {
-                ship.position = newp.pos;
-                ship.rotationY = newp.rotY;
+            if (Mathf.Abs(ship.trans.position.x - player.pos.x) > 10
+                || Mathf.Abs(ship.trans.position.z - player.pos.z) > 10
+                || Mathf.Abs(ship.trans.position.y - player.pos.y) > 0.1f) {
+                ship.position = player.pos;
+                ship.rotationY = player.rotY;
             }
 
             ship.NetFrame = NetFrame;
@@ -237,9 +236,9 @@ public class P2P : MonoBehaviour {
     }
     void OnEditShipMessage(CSteamID steamID, BinaryReader im) {
         ulong toSteamID = im.ReadUInt64();
-        byte start = im.ReadByte();
-        byte num = im.ReadByte();
-        byte[] data = im.ReadBytes(3);
+        byte ix = im.ReadByte();
+        byte iz = im.ReadByte();
+        byte[] data = im.ReadBytes(ChunkData.DataSize);
 
         ChunkData.Data cData = new ChunkData.Data(data, 0);
         PvPPlayer toP = PvPGame.Instance.GetPlayer(toSteamID);
@@ -248,7 +247,7 @@ public class P2P : MonoBehaviour {
             return;
 
         toP.ship.attacker = fromP != null ? fromP.ship.core.body : null;
-        toP.ship.DynamicChangeDataAt(start, num, cData, false);
+        toP.ship.DynamicChangeDataAt(ix, iz, cData, false);
 
         if (cData.height == 0 && toP.ship.core != null)
             toP.ship.Validate(false);
@@ -257,29 +256,29 @@ public class P2P : MonoBehaviour {
     void OnEditTerrainMessage(CSteamID steamID, BinaryReader im) {
         sbyte x = im.ReadSByte();
         sbyte z = im.ReadSByte();
-        byte start = im.ReadByte();
-        byte num = im.ReadByte();
-        byte[] data = im.ReadBytes(3);
+        byte ix = im.ReadByte();
+        byte iz = im.ReadByte();
+        byte[] data = im.ReadBytes(ChunkData.DataSize);
         ChunkData.Data cData = new ChunkData.Data(data, 0);
-        Terrain pt = MapData.Instance.GetTerrainById(x, z);
-        if (pt)
-            pt.DynamicChangeDataAt(start, num, cData, false);
+        Terrain terrain = MapData.Instance.GetTerrainById(x, z);
+        if (terrain)
+            terrain.DynamicChangeDataAt(ix, iz, cData, false);
     }
     void OnSuperMessage(CSteamID steamID, BinaryReader im) {
-        int ptNum = im.ReadInt32();
-        PvPPlayer toP = PvPGame.Instance.GetPlayer((ulong)steamID);
-        if (toP == null)
+        int typeIndex = im.ReadInt32();
+        PvPPlayer player = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (player == null)
             return;
-        toP.ship.Super(ptNum);
+        player.ship.Super(typeIndex);
     }
 
     void _Talk(CSteamID steamID, BinaryReader im) {
         string talk = im.ReadString();
-        PvPPlayer toP = PvPGame.Instance.GetPlayer((ulong)steamID);
-        if (toP == null)
+        PvPPlayer player = PvPGame.Instance.GetPlayer((ulong)steamID);
+        if (player == null)
             return;
 
-        string color = toP.team == 0 ? "blue" : "red";
-        TalkPanel.Instance.AddHistory("[color " + color + "]" + toP.nickName + ":[/color]" + talk);
+        string color = player.team == 0 ? "blue" : "red";
+        TalkPanel.Instance.AddHistory("[color " + color + "]" + player.nickName + ":[/color]" + talk);
     }
 }
