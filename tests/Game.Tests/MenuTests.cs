@@ -160,8 +160,10 @@ public class MenuTests
         Assert.False(Play.Visible("/UIRoot/NamePanel"));
         Assert.Equal("bob", ((dfLabel)Play.Control("/UIRoot/HomeMenu/nickNameLabel")).Text);
         Until(() => IslandPlayerManager.Instance.Get(Account.Instance.playerID)?.nickname == "bob");
-        Restart(); // the account keeps the name: no question at the next start
-        Assert.False(Play.Visible("/UIRoot/NamePanel"));
+        Restart(); // the account keeps no name: the next start asks again
+        Assert.True(Play.Visible("/UIRoot/NamePanel"));
+        Play.Do("submit /UIRoot/NamePanel/textBox dave");
+        Assert.Equal("dave", ((dfLabel)Play.Control("/UIRoot/HomeMenu/nickNameLabel")).Text);
 
         Play.Start("carol"); // a Steam name: no question
         Assert.False(Play.Visible("/UIRoot/NamePanel"));

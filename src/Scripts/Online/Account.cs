@@ -70,7 +70,6 @@ public class Account : MonoBehaviour
         if (File.Exists(filename))
         {
             BE be = BE.Load(filename);
-            be.ReadSon("nickname", ref m_nickname);
             be.ReadSon("batteryNum", ref batteryNum);
             be.ReadSon("goldNum", ref goldNum);
             be.ReadSon("diamondNum", ref diamondNum);
@@ -142,7 +141,6 @@ public class Account : MonoBehaviour
     public void Save()
     {
         var be = BE.New("account")
-            .A("nickname", m_nickname)
             .A("batteryNum", batteryNum)
             .A("goldNum", goldNum)
             .A("diamondNum", diamondNum)
